@@ -12,7 +12,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
     /// Page_Load does nothing; the upload dialog and the hidden SelectedValues field are wired up
     /// in markup.
     /// </summary>
-    public class DocumentLibrary : Page
+    public class DocumentLibrary : System.Web.UI.Page
     {
         protected HtmlForm form1;
         protected HtmlInputHidden SelectedValues;

@@ -12,7 +12,7 @@ using ZensaVel.PortalEngine.PortalFileSystem;
 
 namespace ZensaVel.PortalEngine.PortalEngineWeb
 {	
-	public class GetPreviewContents : Page
+	public class GetPreviewContents : System.Web.UI.Page
 	{
 		
 		private int _nodeId;

@@ -229,7 +229,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             
             if (!IsPostBack)
             {
-                LblCurrentUser.Text = Properties.Resources.UserLoggedIn + " " + ZensaVel.PortalEngine.User.Current.Name;
+                LblCurrentUser.Text = String.Format(Properties.Resources.UserLoggedIn, ZensaVel.PortalEngine.User.Current.Name);
                 ReconfigureToolbar();
             }
 
@@ -899,7 +899,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
                 if (!IsSecurityPostBack())
                     DisplaySecurityInfo();
                 UpdateInfoPaneVersion(SelectedNodeId);
-                UpdateToolbar(selectedNode != null ? selectedNode.Path : string.Empty);
+                if (!LblWrongPath.Visible) UpdateToolbar(selectedNode != null ? selectedNode.Path : string.Empty);
             }
 
             if (IsSearchPostBack())
