@@ -12,7 +12,10 @@ namespace PortalEngine.Tests.Web
     /// </summary>
     public sealed class Server : IDisposable
     {
-        public const int Port = 18080;
+        /// <summary>
+        /// TEST_PORT, else 18080.
+        /// </summary>
+        public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("TEST_PORT") ?? "18080");
         public static readonly string BaseUrl = "http://localhost:" + Port;
         private readonly Process _process;
 
