@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ZensaVel.PortalEngine.PortalFileSystem.Schema;
 using ZensaVel.PortalEngine.PortalFileSystem.Security;
 
 namespace ZensaVel.PortalEngine.PortalFileSystem
@@ -320,7 +321,8 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
         }
 
         /// <summary>
-        /// Deletes the node at path with its whole subtree.
+        /// Deletes the node at path with its whole subtree; the current user needs the Delete
+        /// permission on it.
         /// </summary>
         public static void DeletePhysical(string path)
         {
@@ -329,6 +331,8 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
                 throw new ApplicationException("Node is not available: " + path);
             if (record.ParentId == 0)
                 throw new InvalidOperationException("The root cannot be deleted.");
+            if (!Instantiate(record, record.Current).Security.HasPermission(User.Current, PermissionType.Delete))
+                throw new UnauthorizedAccessException("You have no permission to delete " + path + ".");
             Repository.RemoveTree(record);
         }
 

@@ -137,8 +137,9 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
                     // previous request are recreated here, in OnInit. ASP.NET can only route the
                     // Click event of a dynamically created button if a control with the same ID
                     // exists before postback events are raised. Without this, ConfirmDeleteButton
-                    // and BtnAlertOk would do nothing.
-                    if (ScriptManager1.IsInAsyncPostBack)
+                    // and BtnAlertOk would do nothing. Mono's ScriptManager sets IsInAsyncPostBack
+                    // only when it loads the post data, after Init, so its posted field is read.
+                    if (!string.IsNullOrEmpty(Request[ScriptManager1.ID]))
                     {
                         // Request[ScriptManager1.ID] holds the UniqueID of the control that raised
                         // the async postback, prefixed with its UpdatePanel. The Is...PostBack
@@ -1100,6 +1101,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
                     else
                     {
                         BuildContentViewDialog(nodeTypeName);
+                        _currentCTName = nodeTypeName;
                         SNDialog1.HeaderText = string.Empty;
                         SNDialog1.DialogType = nodeTypeName;
                         SNDialog1.Width = 600; SNDialog1.Height = 500;
