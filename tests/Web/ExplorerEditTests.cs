@@ -13,7 +13,7 @@ namespace PortalEngine.Tests.Web
         private const string Page = "/Default.aspx";
         private const string Dialog = "SNDialog1$upDialog";
 
-        private static Browser Open(string user, int treeNodeId)
+        internal static Browser Open(string user, int treeNodeId)
         {
             var browser = new Browser(user);
             browser.Get(Page);
@@ -22,20 +22,20 @@ namespace PortalEngine.Tests.Web
         }
 
         /// <summary>
-        /// New Folder under the selected tree node, as the toolbar and the dialog's Save do it.
+        /// New content under the selected tree node, as the toolbar and the dialog's Save do it.
         /// </summary>
-        internal static string NewFolder(Browser browser, string name)
+        internal static string NewFolder(Browser browser, string name, string type = "Folder")
         {
-            browser.PostBack("Toolbar1", "x:tbNewFolder:toolbar", "ScriptManager1");
+            browser.PostBack("Toolbar1", "x:tbNew" + type + ":toolbar", "ScriptManager1");
             browser.Fields["SNDialog1$ContentView_New_0$Name"] = name;
             return browser.PostBack(null, null, Dialog, "SNDialog1$ContentView_New_0$btnSave", "Save");
         }
 
-        private static int Unique(Browser admin, string parentPath, out string name)
+        internal static int Unique(Browser admin, string parentPath, out string name, string type = "Folder")
         {
             name = "f" + Guid.NewGuid().ToString("N");
             var browser = Open("Admin", ExplorerTests.IdOf(admin, parentPath));
-            NewFolder(browser, name);
+            NewFolder(browser, name, type);
             return ExplorerTests.IdOf(admin, parentPath + "/" + name);
         }
 

@@ -210,9 +210,21 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
             }
         }
 
+        /// <summary>
+        /// Shows the field values of that version in a message box; the list itself is built
+        /// anew after every postback.
+        /// </summary>
         private void View(string ver)
         {
-            throw new Exception("The method or operation is not implemented.");
+            Node node = Node.LoadNode(SelectedNodeId, VersionNumber.Parse(ver));
+            if (node == null)
+                return;
+
+            var text = new System.Text.StringBuilder();
+            foreach (ZensaVel.PortalEngine.Content.Field field in ZensaVel.PortalEngine.Content.Content.Create(node).Fields)
+                text.Append(field.Name).Append(": ").Append(Convert.ToString(field.Value)).Append('\n');
+            UI.Tools.RegisterStartupScript("VersionView", string.Format("Ext.Msg.alert('Version {0}', '{1}');",
+                node.Version.VersionString, HttpUtility.JavaScriptStringEncode(text.ToString())), Page);
         }
         #endregion
 

@@ -553,7 +553,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
             Node selectedNode = Node.LoadNode(SelectedNodeId);
             if (selectedNode != null)
             {
-                SecurityTable.Rows.Clear();
+                SecurityPlaceHolder.Controls.Clear();
                 BuildSecurityTable(selectedNode);
                 SecurityPlaceHolder.Controls.Add(SecurityTable);
             }
