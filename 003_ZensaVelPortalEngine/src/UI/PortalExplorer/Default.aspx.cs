@@ -174,6 +174,10 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             // reads it.
             if (IsDialogTreePostBack())
                 ProcessDialogTreePostBack();
+
+            // After the posted hidden fields are loaded, so that the clicked item stays selected.
+            if (IsPreviewBrowserPostBack())
+                ProcessPreviewBrowserPostBack();
         }
 
         /// <summary>
@@ -762,11 +766,6 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             }
             else
             {
-                if (IsPreviewBrowserPostBack())
-                {
-                    ProcessPreviewBrowserPostBack();
-                }
-
                 if (IsGridPostback())
                 {
                     ProcessGridPostBack();

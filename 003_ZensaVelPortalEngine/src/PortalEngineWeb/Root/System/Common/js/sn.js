@@ -404,7 +404,8 @@ var SN = SN || {};
             }
         },
         // 'preview' shows the .snPreviewPane with the pictures of the node instead of the grid;
-        // anything else (the grid's id) shows the grid again.
+        // anything else (the grid's id) shows the grid again. A click on an item posts back
+        // from the control named by the pane's data-postback.
         PreviewObject: {
             baseUrl: '',
             set_baseUrl: function (url) { this.baseUrl = url; },
@@ -419,7 +420,7 @@ var SN = SN || {};
                         var item = make('div', 'snPreviewItem', pane);
                         make('img', '', item).src = pic.getAttribute('url');
                         make('div', '', item, pic.getAttribute('name'));
-                        item.onclick = function () { SN.postBack(pane.id, 'select:' + pic.getAttribute('objid')); };
+                        item.onclick = function () { SN.postBack(pane.getAttribute('data-postback'), 'select:' + pic.getAttribute('objid')); };
                     });
                 });
             }
