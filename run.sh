@@ -9,6 +9,7 @@ need=()
 for p in mono-devel mono-fastcgi-server4 nginx-light; do
   dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
 done
+command -v npm >/dev/null || need+=(npm)
 if [ ${#need[@]} -gt 0 ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update -qq && apt-get install -y -qq "${need[@]}"
@@ -19,6 +20,7 @@ case "${1:-}" in
     web="$PWD/003_ZensaVelPortalEngine/src/PortalEngineWeb"
     port="${PORT:-8080}"; fcgi=$((port + 1000)); run="$PWD/.run/$port"
     dotnet build -nologo -v q "$web/PortalEngineWeb.csproj"
+    [ -d "$web/node_modules/tinymce" ] || (cd "$web" && npm ci --no-audit --no-fund)
     mkdir -p "$run"
     cat > "$run/nginx.conf" <<CONF
 daemon off;
