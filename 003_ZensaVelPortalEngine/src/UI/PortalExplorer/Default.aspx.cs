@@ -175,6 +175,10 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             // reads it.
             if (IsDialogTreePostBack())
                 ProcessDialogTreePostBack();
+
+            // After the posted hidden fields are loaded, so that the clicked item stays selected.
+            if (IsPreviewBrowserPostBack())
+                ProcessPreviewBrowserPostBack();
         }
 
         /// <summary>
@@ -763,11 +767,6 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             }
             else
             {
-                if (IsPreviewBrowserPostBack())
-                {
-                    ProcessPreviewBrowserPostBack();
-                }
-
                 if (IsGridPostback())
                 {
                     ProcessGridPostBack();
