@@ -5,10 +5,12 @@ using System.Linq;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using ZensaVel.PortalEngine.PortalFileSystem;
 using ZensaVel.PortalEngine.PortalFileSystem.Schema;
 using ZensaVel.PortalEngine.PortalFileSystem.Security;
 using ZensaVel.PortalEngine.Schema;
+using ZensaVel.PortalEngine.UI.Controls;
 
 namespace ZensaVel.PortalEngine
 {
@@ -74,9 +76,12 @@ namespace ZensaVel.PortalEngine
             foreach (var type in new[] { PermissionType.See, PermissionType.Open, PermissionType.Save, PermissionType.Publish })
                 site.Security.SetPermission(editors, type, PermissionValue.Allow);
 
-            var home = CreatePage(site, "Home", template, null);
+            // Home shows the document library of Documents; News one whose root path is not set yet.
+            var home = CreatePage(site, "Home", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary("/Root/Sites/Default_Site/Documents"));
             CreatePage(home, "About", template, null);
-            CreatePage(CreatePage(home, "News", template, null), "Archive", template, p => p.Properties["Hidden"].Value = true);
+            CreatePage(CreatePage(home, "News", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary(string.Empty)),
+                "Archive", template, p => p.Properties["Hidden"].Value = true);
+            CreatePage(home, "Imprint", template, p => p.Properties["Hidden"].Value = true);
             CreatePage(home, "Links", template, p =>
             {
                 p.Properties["IsExternal"].Value = 1;
@@ -84,6 +89,16 @@ namespace ZensaVel.PortalEngine
             });
             Create<File>(Create<Folder>(site, "Documents"), "readme.txt",
                 f => f.Binary = new BinaryData("readme.txt", Encoding.UTF8.GetBytes("Welcome to the portal.")));
+        }
+
+        /// <summary>
+        /// A page's stored parts (see SNWebPartManager): a document library portlet in MainZone.
+        /// </summary>
+        private static string DocumentLibrary(string rootPath)
+        {
+            return new XElement("Parts", new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp1"),
+                new XAttribute("Type", "ZensaVel.PortalEngine.Portlets.DocumentLibrary.DocumentLibraryPortlet, ZensaVel.PortalEngine.Portlets.DocumentLibrary"),
+                new XElement("Property", new XAttribute("Name", "RootPath"), rootPath))).ToString();
         }
 
         private static Page CreatePage(Node parent, string name, PageTemplate template, Action<Page> setup)
