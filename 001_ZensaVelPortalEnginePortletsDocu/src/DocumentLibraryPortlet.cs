@@ -35,6 +35,8 @@ namespace ZensaVel.PortalEngine.Portlets.DocumentLibrary
             if (root != null)
             {
                 var script = new StringBuilder();
+                // The frame's script exists only once the frame has loaded.
+                script.Append("$get('ContentPicker').onload = function () { ");
 
                 // Values are JavaScript-encoded because path and name go inside double-quoted
                 // string literals in the startup script.
@@ -43,6 +45,7 @@ namespace ZensaVel.PortalEngine.Portlets.DocumentLibrary
                 // Runs after root and rootName are set, so the library builds from the chosen
                 // folder.
                 script.Append("$get('ContentPicker').contentDocument.defaultView.SN.createDocLib();");
+                script.Append(" };");
 
                 Tools.RegisterStartupScript("DocLibStart", script.ToString(), this.Page);
             }
