@@ -78,7 +78,8 @@ namespace ZensaVel.PortalEngine
 
             // Home shows the document library of Documents; News one whose root path is not set yet.
             var home = CreatePage(site, "Home", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary("/Root/Sites/Default_Site/Documents"));
-            CreatePage(home, "About", template, null);
+            // About shows two single content examples, the second storing a name that is no content type.
+            CreatePage(home, "About", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = SingleContentExamples("Folder", "Article"));
             CreatePage(CreatePage(home, "News", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary(string.Empty)),
                 "Archive", template, p => p.Properties["Hidden"].Value = true);
             CreatePage(home, "Imprint", template, p => p.Properties["Hidden"].Value = true);
@@ -99,6 +100,16 @@ namespace ZensaVel.PortalEngine
             return new XElement("Parts", new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp1"),
                 new XAttribute("Type", "ZensaVel.PortalEngine.Portlets.DocumentLibrary.DocumentLibraryPortlet, ZensaVel.PortalEngine.Portlets.DocumentLibrary"),
                 new XElement("Property", new XAttribute("Name", "RootPath"), rootPath))).ToString();
+        }
+
+        /// <summary>
+        /// Stored parts: one single content example portlet per content type name, in MainZone.
+        /// </summary>
+        private static string SingleContentExamples(params string[] names)
+        {
+            return new XElement("Parts", names.Select((name, i) => new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp" + (i + 1)),
+                new XAttribute("Type", "ZensaVel.PortalEngine.Portlets.SingleContent.SingleContentExamplePortlet, ZensaVel.PortalEngine.Portlets.SingleContent"),
+                new XElement("Property", new XAttribute("Name", "UsedContentTypeName"), name)))).ToString();
         }
 
         private static Page CreatePage(Node parent, string name, PageTemplate template, Action<Page> setup)
