@@ -115,7 +115,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
 
         protected override void OnLoad(EventArgs e)
         {
-            if (ZensaVel.PortalEngine.Page.Current.Security.HasPermission(User.Current, Schema.PermissionType.Save))
+            if (ZensaVel.PortalEngine.Page.Current.Security.HasPermission(User.Current, PortalFileSystem.Schema.PermissionType.Save))
             {
                 RegisterJS();
                 CreateControls();
@@ -591,7 +591,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
 
         private string GetPagePath(Page page)
         {
-            Site site = Site.GetSiteByNode(page);
+            Site site = ZensaVel.PortalEngine.Site.GetSiteByNode(page);
             if (site != null)
             {
                 string currentUrl = Virtualization.PortalContext.Current.OriginalUri.GetComponents(UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);

@@ -248,10 +248,11 @@ namespace System.Web.UI.WebControls.WebParts
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            var editable = Manager.SelectedWebPart as IWebEditable;
-            if (Manager.DisplayMode != WebPartManager.EditDisplayMode || editable == null)
+            if (Manager.DisplayMode != WebPartManager.EditDisplayMode || Manager.SelectedWebPart == null)
                 return;
-            foreach (EditorPart editor in editable.CreateEditorParts())
+            // A part without editors still gets the OK that ends its editing.
+            var editable = Manager.SelectedWebPart as IWebEditable;
+            foreach (EditorPart editor in editable != null ? editable.CreateEditorParts() : new EditorPartCollection())
             {
                 WebPartToEdit.SetValue(editor, Manager.SelectedWebPart);
                 Zone.SetValue(editor, this);

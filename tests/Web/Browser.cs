@@ -21,6 +21,8 @@ namespace PortalEngine.Tests.Web
         public string Url { get; private set; }
         public string Html { get; private set; }
         public HttpStatusCode Status { get; private set; }
+        public string ScriptManager = "ScriptManager1";
+        public string Location { get; private set; }
 
         public Browser(string user)
         {
@@ -49,7 +51,7 @@ namespace PortalEngine.Tests.Web
             var request = new HttpRequestMessage(HttpMethod.Post, Server.BaseUrl + Url) { Content = new FormUrlEncodedContent(form) };
             if (panel != null)
             {
-                form["ScriptManager1"] = panel + "|" + (button ?? target);
+                form[ScriptManager] = panel + "|" + (button ?? target);
                 form["__ASYNCPOST"] = "true";
                 request.Content = new FormUrlEncodedContent(form);
                 request.Headers.Add("X-MicrosoftAjax", "Delta=true");
@@ -60,6 +62,7 @@ namespace PortalEngine.Tests.Web
         private string Read(HttpResponseMessage response, bool delta)
         {
             Status = response.StatusCode;
+            Location = response.Headers.Location != null ? response.Headers.Location.ToString() : null;
             Html = response.Content.ReadAsStringAsync().Result;
             if (delta)
                 ReadDelta(Html);

@@ -37,10 +37,12 @@ namespace ZensaVel.PortalEngine.Portlets
         }
 
         /// <summary>
-        /// Called when the page holding the portlet is published.
+        /// Called when the page holding the portlet is published: the portlet builds its content
+        /// anew from the published page.
         /// </summary>
         public virtual void NotifyCheckin()
         {
+            ChildControlsCreated = false;
         }
     }
 }
