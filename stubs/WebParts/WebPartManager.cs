@@ -173,9 +173,11 @@ namespace System.Web.UI.WebControls.WebParts
                 {
                     writer.AddAttribute(HtmlTextWriterAttribute.Class, "snWebPartTitle");
                     writer.RenderBeginTag(HtmlTextWriterTag.Div);
-                    writer.WriteEncodedText(part.DisplayTitle);
+                    // Mono's WebPart.DisplayTitle ignores the Title.
+                    writer.WriteEncodedText(string.IsNullOrEmpty(part.Title) ? part.DisplayTitle : part.Title);
                     if (mode == WebPartManager.EditDisplayMode)
                     {
+                        writer.Write(" ");
                         writer.AddAttribute(HtmlTextWriterAttribute.Href, Page.ClientScript.GetPostBackClientHyperlink(this, "edit:" + part.ID));
                         writer.RenderBeginTag(HtmlTextWriterTag.A);
                         writer.Write("Edit");
