@@ -19,6 +19,9 @@ namespace ZensaVel.PortalEngine
     /// </summary>
     public static class InitialContent
     {
+        private const string DocumentLibraryPortlet = "ZensaVel.PortalEngine.Portlets.DocumentLibrary.DocumentLibraryPortlet, ZensaVel.PortalEngine.Portlets.DocumentLibrary";
+        private const string SingleContentExample = "ZensaVel.PortalEngine.Portlets.SingleContent.SingleContentExamplePortlet, ZensaVel.PortalEngine.Portlets.SingleContent";
+
         private static readonly string[] ContentTypeNames =
             { "ContentType", "GenericContent", "Folder", "Site", "File", "Page", "PageTemplate", "User", "Group", "OrganizationalUnit", "Domain" };
 
@@ -77,10 +80,10 @@ namespace ZensaVel.PortalEngine
                 site.Security.SetPermission(editors, type, PermissionValue.Allow);
 
             // Home shows the document library of Documents; News one whose root path is not set yet.
-            var home = CreatePage(site, "Home", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary("/Root/Sites/Default_Site/Documents"));
+            var home = CreatePage(site, "Home", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = Portlets(DocumentLibraryPortlet, "RootPath", "/Root/Sites/Default_Site/Documents"));
             // About shows two single content examples, the second storing a name that is no content type.
-            CreatePage(home, "About", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = SingleContentExamples("Folder", "Article"));
-            CreatePage(CreatePage(home, "News", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = DocumentLibrary(string.Empty)),
+            CreatePage(home, "About", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = Portlets(SingleContentExample, "UsedContentTypeName", "Folder", "Article"));
+            CreatePage(CreatePage(home, "News", template, p => p.Properties[SNWebPartManager.PortletsProperty].Value = Portlets(DocumentLibraryPortlet, "RootPath", string.Empty)),
                 "Archive", template, p => p.Properties["Hidden"].Value = true);
             CreatePage(home, "Imprint", template, p => p.Properties["Hidden"].Value = true);
             CreatePage(home, "Links", template, p =>
@@ -93,23 +96,13 @@ namespace ZensaVel.PortalEngine
         }
 
         /// <summary>
-        /// A page's stored parts (see SNWebPartManager): a document library portlet in MainZone.
+        /// A page's stored parts (see SNWebPartManager): a portlet of the type in MainZone for each
+        /// value of its property.
         /// </summary>
-        private static string DocumentLibrary(string rootPath)
+        private static string Portlets(string type, string property, params string[] values)
         {
-            return new XElement("Parts", new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp1"),
-                new XAttribute("Type", "ZensaVel.PortalEngine.Portlets.DocumentLibrary.DocumentLibraryPortlet, ZensaVel.PortalEngine.Portlets.DocumentLibrary"),
-                new XElement("Property", new XAttribute("Name", "RootPath"), rootPath))).ToString();
-        }
-
-        /// <summary>
-        /// Stored parts: one single content example portlet per content type name, in MainZone.
-        /// </summary>
-        private static string SingleContentExamples(params string[] names)
-        {
-            return new XElement("Parts", names.Select((name, i) => new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp" + (i + 1)),
-                new XAttribute("Type", "ZensaVel.PortalEngine.Portlets.SingleContent.SingleContentExamplePortlet, ZensaVel.PortalEngine.Portlets.SingleContent"),
-                new XElement("Property", new XAttribute("Name", "UsedContentTypeName"), name)))).ToString();
+            return new XElement("Parts", values.Select((value, i) => new XElement("Part", new XAttribute("Zone", "MainZone"), new XAttribute("ID", "wp" + (i + 1)),
+                new XAttribute("Type", type), new XElement("Property", new XAttribute("Name", property), value)))).ToString();
         }
 
         private static Page CreatePage(Node parent, string name, PageTemplate template, Action<Page> setup)
