@@ -66,7 +66,7 @@ namespace PortalEngine.Tests.Web
             admin.PostBack("Toolbar1", "x:tbNewContentType:toolbar", "ScriptManager1");
             admin.Fields["SNDialog1$NewContentTypeUserControl$TbContentType"] = "<ContentType name='" + name + "' parentType='Folder' />";
             admin.PostBack(null, null, Dialog, "SNDialog1$NewContentTypeUserControl$BtnSave", "Save");
-            Assert.Contains("text: 'New " + name + "'", admin.Get(Page));
+            Assert.Contains("text: 'New " + name + "'", admin.PostBack("Toolbar1", "x:tbActions:toolbar", "ScriptManager1"));
 
             admin.PostBack("SNTreeMain", "select:1", "ScriptManager1");
             admin.PostBack("Toolbar1", "x:tbNewContentType:toolbar", "ScriptManager1");

@@ -274,7 +274,12 @@ var SN = SN || {};
     // ---- Toolbar: items {id, iconCls, text, handler, menu, enableToggle, toggleGroup, toggleHandler, pressed} ----
     function Toolbar(id) { this.id = id; this.items = []; this.pressed = {}; }
 
+    // The open menu's item id: a toolbar configured anew (the answer to the menu button's own
+    // postback, e.g. tbActions) shows that menu again with its new items.
+    var openMenuId = null;
+
     function closeMenus() {
+        openMenuId = null;
         var menus = document.querySelectorAll('.snTbMenu');
         for (var i = 0; i < menus.length; i++) menus[i].parentNode.removeChild(menus[i]);
     }
@@ -299,24 +304,30 @@ var SN = SN || {};
                 tb.click(item, wrap);
                 return false;
             };
+            if (item.id === openMenuId) showMenu(item, wrap);
         });
     };
 
+    function showMenu(item, wrap) {
+        openMenuId = item.id;
+        var menu = make('div', 'snTbMenu', wrap);
+        (item.menu.items || item.menu).forEach(function (menuItem) {
+            link(menu, menuItem, '').onclick = function (e) {
+                e.stopPropagation();
+                closeMenus();
+                if (menuItem.handler) menuItem.handler(menuItem, e);
+                return false;
+            };
+        });
+    }
+
     Toolbar.prototype.click = function (item, wrap) {
-        var tb = this;
+        var tb = this, open = wrap.querySelector('.snTbMenu');
+        closeMenus();
         if (item.menu) {
-            var open = wrap.querySelector('.snTbMenu');
-            closeMenus();
             if (open) return;
-            var menu = make('div', 'snTbMenu', wrap);
-            (item.menu.items || item.menu).forEach(function (menuItem) {
-                link(menu, menuItem, '').onclick = function (e) {
-                    e.stopPropagation();
-                    closeMenus();
-                    if (menuItem.handler) menuItem.handler(menuItem, e);
-                    return false;
-                };
-            });
+            showMenu(item, wrap);
+            if (item.handler) item.handler(item);
         } else if (item.enableToggle) {
             // A pressed button of a toggle group stays pressed until another one is pressed.
             if (item.toggleGroup && tb.pressed[item.id]) return;
