@@ -82,6 +82,15 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Search
     {
         internal abstract bool Matches(Node node);
         internal abstract void WriteXml(XmlWriter writer);
+
+        internal static void WriteComparison(XmlWriter writer, string element, object property, object op, string value)
+        {
+            writer.WriteStartElement(element);
+            writer.WriteAttributeString("property", property.ToString());
+            writer.WriteAttributeString("op", op.ToString());
+            writer.WriteString(value);
+            writer.WriteEndElement();
+        }
     }
 
     /// <summary>
@@ -113,11 +122,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Search
 
         internal override void WriteXml(XmlWriter writer)
         {
-            writer.WriteStartElement("String");
-            writer.WriteAttributeString("property", _attribute.ToString());
-            writer.WriteAttributeString("op", _operator.ToString());
-            writer.WriteString(_value);
-            writer.WriteEndElement();
+            WriteComparison(writer, "String", _attribute, _operator, _value);
         }
     }
 
@@ -141,11 +146,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Search
 
         internal override void WriteXml(XmlWriter writer)
         {
-            writer.WriteStartElement("Int");
-            writer.WriteAttributeString("property", _attribute.ToString());
-            writer.WriteAttributeString("op", _operator.ToString());
-            writer.WriteString(_value.ToString());
-            writer.WriteEndElement();
+            WriteComparison(writer, "Int", _attribute, _operator, _value.ToString());
         }
     }
 
