@@ -16,6 +16,7 @@ namespace PortalEngine.Tests.Web
     public class Browser
     {
         private static readonly Regex Input = new Regex("<input([^>]*)>", RegexOptions.IgnoreCase);
+        private static readonly Regex TextArea = new Regex("<textarea[^>]*name=\"([^\"]*)\"[^>]*>\n?([^<]*)</textarea>", RegexOptions.IgnoreCase);
         private readonly HttpClient _client;
         public readonly Dictionary<string, string> Fields = new Dictionary<string, string>();
         public string Url { get; private set; }
@@ -81,6 +82,9 @@ namespace PortalEngine.Tests.Web
                 if (name != null && (type == "hidden" || type == "text"))
                     Fields[name] = HttpUtility.HtmlDecode(Attribute(attributes, "value") ?? string.Empty);
             }
+            // A browser drops the newline that opens a textarea's text.
+            foreach (Match match in TextArea.Matches(html))
+                Fields[match.Groups[1].Value] = HttpUtility.HtmlDecode(match.Groups[2].Value);
         }
 
         private static string Attribute(string attributes, string name)

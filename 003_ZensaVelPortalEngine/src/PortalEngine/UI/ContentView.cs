@@ -75,7 +75,7 @@ namespace ZensaVel.PortalEngine.UI
                 if (field.Setting.Type == "Boolean")
                     input = new CheckBox { ID = field.Name, Checked = value is bool && (bool)value };
                 else
-                    input = new TextBox
+                    input = new UnindentedTextBox
                     {
                         ID = field.Name,
                         Text = Convert.ToString(value),
@@ -102,6 +102,21 @@ namespace ZensaVel.PortalEngine.UI
                     UserAction(sender, new UserActionEventArgs(e.CommandName, this));
             };
             Controls.Add(buttons);
+        }
+
+        /// <summary>
+        /// Mono writes the writer's indentation into a multi-line TextBox's text, and the browser
+        /// would post those tabs back as part of the value.
+        /// </summary>
+        private class UnindentedTextBox : TextBox
+        {
+            protected override void Render(HtmlTextWriter writer)
+            {
+                var indent = writer.Indent;
+                writer.Indent = 0;
+                base.Render(writer);
+                writer.Indent = indent;
+            }
         }
 
         /// <summary>
