@@ -98,6 +98,22 @@ namespace PortalEngine.Tests
             Assert.Single(grandChild.Security.GetEntries(), e => e.PrincipalId == editors.Id);
             Assert.True(grandChild.Security.HasPermission((User)Node.LoadNode("/Root/IMS/BuiltIn/Portal/Editor"), PermissionType.Open));
         }
+
+        [Fact]
+        public void SavingNeedsSaveAndChangingPermissionsNeedsSetPermissions()
+        {
+            var folder = Repo.Scratch();
+            var editors = (Group)Node.LoadNode("/Root/IMS/BuiltIn/Portal/Editors");
+            folder.Security.SetPermission(editors, PermissionType.SeePermissions, PermissionValue.Allow);
+            var page = Repo.Create<Page>(folder, "Page");
+
+            Repo.SignIn("Editor");
+            Assert.Throws<UnauthorizedAccessException>(() => page.Save());
+            Assert.Throws<UnauthorizedAccessException>(() => page.CheckOut());
+            Assert.False(page.Lock.Locked);
+            Assert.Throws<UnauthorizedAccessException>(() => page.Security.SetPermission(editors, PermissionType.Save, PermissionValue.Allow));
+            Assert.Throws<UnauthorizedAccessException>(() => page.Security.BreakInheritance(folder.Id));
+        }
     }
 
     public class VersioningTests
@@ -106,6 +122,7 @@ namespace PortalEngine.Tests
         public void CheckOutCheckInPublishAndApproveFollowTheLock()
         {
             var page = Repo.Create<Page>(Repo.Scratch(), "Page");
+            Assert.Throws<InvalidOperationException>(() => page.Publish());
             Assert.True(ContentStateMachine.HasCheckOut(page));
             Assert.False(ContentStateMachine.HasCheckIn(page));
 

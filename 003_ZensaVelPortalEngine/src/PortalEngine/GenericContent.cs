@@ -1,4 +1,5 @@
 using System;
+using ZensaVel.PortalEngine.Content.Approving;
 using ZensaVel.PortalEngine.PortalFileSystem;
 
 namespace ZensaVel.PortalEngine
@@ -58,6 +59,8 @@ namespace ZensaVel.PortalEngine
         {
             if (!Lock.Locked)
                 throw new InvalidOperationException("The content is not checked out.");
+            if (!ContentStateMachine.HasUndoCheckOut(this) && !ContentStateMachine.HasForceChekInRight(this))
+                throw new InvalidOperationException("The content is checked out by another user.");
             lock (Repository.Sync)
             {
                 if (Record.Versions.Count > 1 && Record.Current.Version.Status == VersionStatus.Locked && VersioningMode != VersioningType.None)
@@ -71,19 +74,22 @@ namespace ZensaVel.PortalEngine
 
         public void Publish()
         {
+            if (!ContentStateMachine.HasPublish(this))
+                throw new InvalidOperationException("The content cannot be published now.");
             if (Lock.Locked)
                 CheckIn();
-            if (VersioningMode == VersioningType.MajorAndMinor)
-                Save(VersionRaising.None, VersionStatus.Approving);
+            Save(VersionRaising.None, VersionStatus.Approving);
         }
 
         public void Approve()
         {
+            RequireApproving();
             ReplaceWorkingVersion(new VersionNumber(Version.Major + 1, 0, VersionStatus.Approved));
         }
 
         public void Reject()
         {
+            RequireApproving();
             Save(VersionRaising.None, VersionStatus.Rejected);
         }
 
@@ -91,6 +97,12 @@ namespace ZensaVel.PortalEngine
         {
             if (!Lock.IsLockedByCurrentUser)
                 throw new InvalidOperationException("The content is not checked out by the current user.");
+        }
+
+        private void RequireApproving()
+        {
+            if (Version.Status != VersionStatus.Approving)
+                throw new InvalidOperationException("Only a version waiting for approval can be approved or rejected.");
         }
 
         private void ReplaceWorkingVersion(VersionNumber number)

@@ -26,6 +26,13 @@ namespace ZensaVel.PortalEngine
             { "ContentType", "GenericContent", "Folder", "Site", "File", "Page", "PageTemplate", "User", "Group", "OrganizationalUnit", "Domain" };
 
         /// <summary>
+        /// True on the thread that installs the initial content: its saves and permissions are
+        /// not checked, since no user has any rights before it.
+        /// </summary>
+        [ThreadStatic]
+        internal static bool Installing;
+
+        /// <summary>
         /// Installs the content types, the users Admin, Editor and Visitor with their groups and
         /// permissions, the page template and a site answering at siteUrl (host:port) with its
         /// pages and a document. Does nothing when the repository holds content already.
@@ -38,6 +45,7 @@ namespace ZensaVel.PortalEngine
                     return;
                 var principal = Thread.CurrentPrincipal;
                 Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("Admin"), new string[0]);
+                Installing = true;
                 try
                 {
                     Fill(siteUrl);
@@ -45,6 +53,7 @@ namespace ZensaVel.PortalEngine
                 finally
                 {
                     Thread.CurrentPrincipal = principal;
+                    Installing = false;
                 }
             }
         }

@@ -143,6 +143,8 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
             {
                 if (Record == null)
                     Create();
+                else
+                    RequireSave();
                 CheckName(ParentId);
                 var last = Record.Current.Version;
                 var data = Stamp(Data.Clone());
@@ -163,6 +165,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
                 throw new InvalidOperationException("The parent of the new node does not exist.");
             if (_parentId == 0 && Repository.All().Any(r => r.ParentId == 0))
                 throw new InvalidOperationException("The repository has a root already.");
+            RequireSave();
             CheckName(_parentId);
             Data = Stamp(Data);
             Data.Version = new VersionNumber(1, 0, VersionStatus.Approved);
@@ -174,6 +177,16 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
                 CreatedById = Data.ModifiedById
             });
             Record.Versions.Add(Data.Clone());
+        }
+
+        /// <summary>
+        /// Saving needs the Save permission, and a node checked out by another user is theirs alone.
+        /// </summary>
+        private void RequireSave()
+        {
+            Security.RequirePermission(PermissionType.Save);
+            if (Lock.Locked && !Lock.IsLockedByCurrentUser)
+                throw new InvalidOperationException("The content is checked out by another user.");
         }
 
         private static NodeData Stamp(NodeData data)
@@ -402,6 +415,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
         {
             if (_node.Record == null)
                 throw new InvalidOperationException("An unsaved node cannot be locked.");
+            _node.Security.RequirePermission(PermissionType.Save);
             if (Locked && LockedById != Node.CurrentUserId)
                 throw new InvalidOperationException("The content is checked out by another user.");
             _node.Record.LockedById = Node.CurrentUserId;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZensaVel.PortalEngine.PortalFileSystem.Schema;
@@ -80,6 +81,16 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Security
             return allowed;
         }
 
+        /// <summary>
+        /// Refuses the current user without the permission; the initial content is installed
+        /// unchecked.
+        /// </summary>
+        internal void RequirePermission(PermissionType permissionType)
+        {
+            if (!InitialContent.Installing && !HasPermission(User.Current, permissionType))
+                throw new UnauthorizedAccessException(string.Format("You have no {0} permission on {1}.", permissionType.Name, _node.Path));
+        }
+
         public void SetPermission(IUser user, PermissionType permissionType, PermissionValue value)
         {
             SetPermission(user.Id, permissionType, value);
@@ -92,6 +103,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Security
 
         private void SetPermission(int principalId, PermissionType permissionType, PermissionValue value)
         {
+            RequirePermission(PermissionType.SetPermissions);
             lock (Repository.Sync)
                 OwnValues(principalId)[permissionType.Id - 1] = value;
         }
@@ -133,6 +145,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Security
         /// </summary>
         public void BreakInheritance(int definedOnNodeId)
         {
+            RequirePermission(PermissionType.SetPermissions);
             lock (Repository.Sync)
             {
                 if (definedOnNodeId == _node.Id || _node.Record.BrokenFrom.Contains(definedOnNodeId))
