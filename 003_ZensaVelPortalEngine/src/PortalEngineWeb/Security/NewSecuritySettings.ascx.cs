@@ -195,7 +195,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
 
             for (int i = 0; i < PermissionType.NumberOfPermissionTypes; i++)
             {
-                pt = PermissionType.GetById((i));
+                pt = PermissionType.GetById((i + 1));
                 if (pt != null)
                 {
                     var newSetting = new SecurityEntryControl(pt.Name, PermissionValue.NonDefined);
@@ -223,7 +223,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
             PermissionType pt;
             for (int i = 0; i < PermissionType.NumberOfPermissionTypes; i++)
             {
-                pt = PermissionType.GetById((i));
+                pt = PermissionType.GetById((i + 1));
                 if (pt != null)
                 {
                     var securitySettings = Security_SelectedSettings.FindControl(pt.Name + "_settings") as SecurityEntryControl;
