@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using ZensaVel.PortalEngine.PortalFileSystem;
+using ZensaVel.PortalEngine.PortalFileSystem.Schema;
 using ZensaVel.PortalEngine.PortalFileSystem.Search;
 
 namespace ZensaVel.PortalEngine.Virtualization
@@ -10,6 +11,7 @@ namespace ZensaVel.PortalEngine.Virtualization
     /// Maps a request to a repository node: a path starting with /Root is a repository path,
     /// else the path lies below the site whose UrlList holds the request's host:port. A Page is
     /// shown by its template's .aspx with PortalContext.Current set; a File's binary is sent.
+    /// A user without Open on the page or file gets 403.
     /// Anything else goes on to the web root as usual (an unknown path answers 404 there).
     /// </summary>
     public class PortalContextModule : IHttpModule
@@ -30,7 +32,12 @@ namespace ZensaVel.PortalEngine.Virtualization
             var node = Node.LoadNode(RepositoryPath(request.Url, request.Path));
             var page = node as Page;
             var file = node as File;
-            if (page != null)
+            if ((page != null || file != null) && !node.Security.HasPermission(User.Current, PermissionType.Open))
+            {
+                context.Response.StatusCode = 403;
+                context.ApplicationInstance.CompleteRequest();
+            }
+            else if (page != null)
             {
                 PortalContext.Current = new PortalContext { OriginalUri = request.Url, Page = page };
                 context.RewritePath(page.PageTemplateNode.Path, string.Empty, request.QueryString.ToString(), false);
