@@ -437,4 +437,11 @@ var SN = SN || {};
             }
         }
     };
+
+    // A refused async postback: the error message the page sets is shown, not thrown.
+    Ext.onReady(function () {
+        if (window.Sys && Sys.WebForms) Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function (sender, e) {
+            if (e.get_error()) { Ext.Msg.alert('Error', e.get_error().message); e.set_errorHandled(true); }
+        });
+    });
 })();
