@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -40,6 +41,8 @@ namespace PortalEngine.Tests.Web
 
             Act(browser, id, "btnCheckOut");
             Assert.Equal("Admin", LockedBy(admin, site, id));
+            Assert.Contains("checked out by another user", Act(editor, id, "btnSave"));
+            Assert.Contains("checked out by another user", Act(editor, id, "btnUndoCheckOut"));
             Act(editor, id, "btnCheckIn");
             Act(editor, id, "btnForceCheckIn");
             Assert.Equal("Admin", LockedBy(admin, site, id));
@@ -53,8 +56,8 @@ namespace PortalEngine.Tests.Web
             Act(browser, id, "btnPublish");
             Act(browser, id, "btnApprove");
             Assert.Contains("btnView_V2_0_Approved", browser.Panel("VersionUpdatePanel"));
-            Act(browser, id, "btnReject");
-            Assert.Contains("btnView_V2_0_Rejected", browser.Panel("VersionUpdatePanel"));
+            Assert.Contains("Only a version waiting for approval", Act(browser, id, "btnReject"));
+            Assert.DoesNotContain("Rejected", browser.Panel("VersionUpdatePanel"));
         }
 
         [Fact]
@@ -79,12 +82,25 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
-        public void SecurityEntriesAreShownEditedAddedAndBroken()
+        public void ASaveThatChangesNothingKeepsAMultiLineField()
+        {
+            var admin = new Browser("Admin");
+            string name;
+            var id = ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site/Documents", out name);
+            var browser = ExplorerEditTests.Open("Admin", id);
+            browser.Fields["ContentView_Edit_" + id + "$Description"] = "a";
+            Act(browser, id, "btnSave");
+            Act(browser, id, "btnSave");
+            Assert.Equal("a", browser.Fields["ContentView_Edit_" + id + "$Description"]);
+        }
+
+        [Fact]
+        public void SecurityEntriesAreShownEditedAddedAndBrokenAndADeniedOpenIs403()
         {
             var admin = new Browser("Admin");
             string name;
             var site = ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site");
-            var id = ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site", out name);
+            var id = ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site", out name, "Page");
             var editorId = ExplorerTests.IdOf(admin, "/Root/IMS/BuiltIn/Portal/Editor");
             var browser = ExplorerEditTests.Open("Admin", id);
             var editors = Regex.Match(browser.Panel(Security), "SecuritySettingsControl\\$(\\d+_View_" + site + "_\\d+)").Groups[1].Value;
@@ -95,6 +111,7 @@ namespace PortalEngine.Tests.Web
 
             const string add = "SecuritySettingsControl$NewSecuritySettingsUC$";
             browser.PostBack("SecuritySettingsControl$NewSecurityEntryButton", string.Empty, Security);
+            Assert.Contains("RunApplication_settings", browser.Panel(Security));
             browser.Fields[add + "Security_SearchType"] = "User";
             browser.Fields[add + "Security_SearchTypeFilter"] = "edit";
             browser.PostBack(null, null, Security, add + "BtnSecurity_Search", "Search");
@@ -104,6 +121,7 @@ namespace PortalEngine.Tests.Web
             browser.Fields.Remove(add + "Security_SearchResult");
             browser.Fields[add + "Security_SelectedSecurityResult"] = editorId.ToString();
             browser.Fields[add + "Delete_settings"] = "Allow";
+            browser.Fields[add + "Open_settings"] = "Deny";
             browser.PostBack(null, null, Security, add + "BtnAddSecuritySettings", "Add");
             var own = Regex.Match(browser.Panel(Security), "SecuritySettingsControl\\$(\\d+_Edit_" + id + "_" + editorId + ")").Groups[1].Value;
 
@@ -119,6 +137,11 @@ namespace PortalEngine.Tests.Web
             Assert.Matches("_Edit_" + id + "_" + editors.Substring(editors.LastIndexOf('_') + 1) + "'", browser.Panel(Security).Replace("&#39;", "'"));
 
             Assert.DoesNotContain("SecurityEntryList", ExplorerEditTests.Open("Editor", id).Panel(Security));
+            var editor = new Browser("Editor");
+            editor.Get("/" + name);
+            Assert.Equal(HttpStatusCode.Forbidden, editor.Status);
+            admin.Get("/" + name);
+            Assert.Equal(HttpStatusCode.OK, admin.Status);
         }
     }
 }
