@@ -69,6 +69,7 @@ namespace PortalEngine.Tests.Web
             var admin = new Browser("Admin");
             var sites = IdOf(admin, "/Root/Sites");
             var site = IdOf(admin, "/Root/Sites/Default_Site");
+            var readme = FilesAndPreviewTests.ItemId(admin, IdOf(admin, "/Root/Sites/Default_Site/Documents"), "readme.txt");
             admin.Get(Page);
             admin.PostBack("SNTreeMain", "select:" + sites, "ScriptManager1");
             Assert.Contains("ContentView_Edit_" + sites, admin.Panel("DataSheetUpdatePanel"));
@@ -78,9 +79,16 @@ namespace PortalEngine.Tests.Web
 
             admin.PostBack("NodeGridView1$SNGridMain2", "select:" + site, "ScriptManager1");
             Assert.Contains("ContentView_Edit_" + site, admin.Panel("DataSheetUpdatePanel"));
+            admin.PostBack("NodeGridView1$SNGridMain2", "dblclick:" + readme, "ScriptManager1");
+            Assert.Contains("ContentView_Edit_" + readme, admin.Panel("DataSheetUpdatePanel"));
+
+            // The grid's script posts a double click alone: the folder becomes the selection as in the tree.
             admin.PostBack("NodeGridView1$SNGridMain2", "dblclick:" + site, "ScriptManager1");
             Assert.Contains("node=" + site, admin.Html);
             Assert.Contains("/1/" + sites + "/" + site, admin.Html);
+            Assert.Contains("ContentView_Edit_" + site, admin.Panel("DataSheetUpdatePanel"));
+            Assert.Equal(site.ToString(), admin.Fields["SelectedTreeNodeIdHidden"]);
+            Assert.Equal("/Root/Sites/Default_Site", admin.Fields["TxtPath"]);
         }
 
         [Fact]

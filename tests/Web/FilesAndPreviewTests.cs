@@ -27,7 +27,7 @@ namespace PortalEngine.Tests.Web
             return client;
         }
 
-        private static int ItemId(Browser browser, int folderId, string name)
+        internal static int ItemId(Browser browser, int folderId, string name)
         {
             return int.Parse(Regex.Match(browser.Get(Page + "?ctl=grid&node=" + folderId), "<ID>(\\d+)</ID><Name>" + Regex.Escape(name) + "</Name>").Groups[1].Value);
         }

@@ -939,6 +939,13 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             SelectNodeInTree(node);
             UpdateListPane(node);
             UpdateToolbar(node.Path);
+
+            // The grid's script posts no click before a double click: a folder becomes the
+            // selection as a click on it in the tree makes it, a file as a click on its row does.
+            if (node is IFolder)
+                SNTreeMain_OnSelectionChange(sender, new SNTreeNodeEventArgs(e.Id));
+            else
+                HandleSelectionChangeEvent(sender, e);
         }
 
         /// <summary>
