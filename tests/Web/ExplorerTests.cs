@@ -128,12 +128,16 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
-        public void DeepLinkSelectsTheNodeInTheTree()
+        public void DeepLinkSelectsTheNodeInTheTreeAsThePagesSelection()
         {
             var admin = new Browser("Admin");
             var sites = IdOf(admin, "/Root/Sites");
             var site = IdOf(admin, "/Root/Sites/Default_Site");
-            Assert.Contains("SN.Controls.Tree.selectPath('SNTreeMain','/1/" + sites + "/" + site + "')", admin.Get(Page + "?NodeId=" + site));
+            var html = admin.Get(Page + "?NodeId=" + site);
+            Assert.Contains("SN.Controls.Tree.selectPath('SNTreeMain','/1/" + sites + "/" + site + "')", html);
+            Assert.Contains("SN.Controls.Grid.load('NodeGridView1_SNGridMain2','node=" + site + "')", html);
+            Assert.Contains("ContentView_Edit_" + site, html);
+            Assert.Equal(site.ToString(), admin.Fields["SelectedNodeIdHidden"]);
         }
     }
 }

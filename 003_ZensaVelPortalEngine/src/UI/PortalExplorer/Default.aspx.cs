@@ -1403,14 +1403,20 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
 		}
 
         /// <summary>
-        /// Selects the node given by the NodeId query string parameter in the tree
+        /// Selects the node given by the NodeId query string parameter in the tree, as the page's selection
         /// </summary>
         private void QueryHandler()
         {
             string requestedNodeId = HttpContext.Current.Request["NodeId"];
             int nodeId = 0;
             if (requestedNodeId != null && requestedNodeId.Length > 0 && int.TryParse(requestedNodeId, out nodeId))
+            {
                 SelectNodeInTreeById(nodeId);
+                // The node becomes the page's selection as Go to its path makes it: a folder as a
+                // click on it in the tree does, a file in its folder's list.
+                TxtPath.Text = DataSourceHandler.GetPathById(nodeId);
+                BtnGo_OnClick(this, EventArgs.Empty);
+            }
         }
         #endregion
 
