@@ -85,6 +85,7 @@ namespace PortalEngine.Tests.Web
             Assert.Contains("<pic url=\"" + Documents + "/picture.png\" objid=\"" + picture + "\" name=\"picture.png\" />", pictures);
             Assert.Contains("<pic url=\"/img/icon/preview/file.png\" objid=\"" + readme + "\" name=\"readme.txt\" />", pictures);
             Assert.Equal("<Pictures />", admin.Get("/GetPreviewContents.aspx"));
+            Assert.Contains("objid=\"" + readme + "\"", admin.Get("/Root/PE/GetPreviewContents.aspx?node=" + documents));
             Assert.Contains("Invalid querystring parameter for node.", admin.Get("/GetPreviewContents.aspx?node=abc"));
             Assert.Equal(HttpStatusCode.InternalServerError, admin.Status);
             admin.Get("/img/icon/preview/file.png");

@@ -9,10 +9,13 @@
         ZensaVel.PortalEngine.InitialContent.Install(siteUrl);
     }
 
-    // The Portal Explorer also answers under the repository path the Portal Remote Control opens.
+    // The Portal Explorer also answers under the repository path the Portal Remote Control opens,
+    // with the preview data its script asks for beside it.
     void Application_BeginRequest(object sender, EventArgs e)
     {
         if (string.Equals(Request.Path, "/Root/PE/default.aspx", StringComparison.OrdinalIgnoreCase))
             Context.RewritePath("~/Default.aspx", false);
+        else if (string.Equals(Request.Path, "/Root/PE/GetPreviewContents.aspx", StringComparison.OrdinalIgnoreCase))
+            Context.RewritePath("~/GetPreviewContents.aspx", false);
     }
 </script>
