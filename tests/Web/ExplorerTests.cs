@@ -34,7 +34,7 @@ namespace PortalEngine.Tests.Web
             Assert.DoesNotContain("New GenericContent", html);
 
             var visitor = new Browser(null);
-            Assert.StartsWith("Access denied", visitor.Get(Page));
+            Assert.Equal("Access denied (%NODE%) {0}", visitor.Get(Page));
             Assert.Equal(HttpStatusCode.Unauthorized, visitor.Status);
         }
 

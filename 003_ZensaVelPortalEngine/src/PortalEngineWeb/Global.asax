@@ -17,5 +17,8 @@
             Context.RewritePath("~/Default.aspx", false);
         else if (string.Equals(Request.Path, "/Root/PE/GetPreviewContents.aspx", StringComparison.OrdinalIgnoreCase))
             Context.RewritePath("~/GetPreviewContents.aspx", false);
+        // A 401 (the Portal Explorer's answer to the visitor) stays a 401: forms authentication
+        // would redirect it to the sign-in after the page has sent it.
+        Response.SuppressFormsAuthenticationRedirect = true;
     }
 </script>
