@@ -939,6 +939,13 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             SelectNodeInTree(node);
             UpdateListPane(node);
             UpdateToolbar(node.Path);
+
+            // The grid's script posts no click before a double click: a folder becomes the
+            // selection as a click on it in the tree makes it, a file as a click on its row does.
+            if (node is IFolder)
+                SNTreeMain_OnSelectionChange(sender, new SNTreeNodeEventArgs(e.Id));
+            else
+                HandleSelectionChangeEvent(sender, e);
         }
 
         /// <summary>
@@ -1396,14 +1403,20 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
 		}
 
         /// <summary>
-        /// Selects the node given by the NodeId query string parameter in the tree
+        /// Selects the node given by the NodeId query string parameter in the tree, as the page's selection
         /// </summary>
         private void QueryHandler()
         {
             string requestedNodeId = HttpContext.Current.Request["NodeId"];
             int nodeId = 0;
             if (requestedNodeId != null && requestedNodeId.Length > 0 && int.TryParse(requestedNodeId, out nodeId))
+            {
                 SelectNodeInTreeById(nodeId);
+                // The node becomes the page's selection as Go to its path makes it: a folder as a
+                // click on it in the tree does, a file in its folder's list.
+                TxtPath.Text = DataSourceHandler.GetPathById(nodeId);
+                BtnGo_OnClick(this, EventArgs.Empty);
+            }
         }
         #endregion
 
