@@ -29,6 +29,17 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void APageMadeInThePortalExplorerOpensWithItsParentPagesOrTheDefaultTemplate()
+        {
+            var admin = new Browser("Admin");
+            string below, top;
+            ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site/Home", out below, "Page");
+            ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site", out top, "Page");
+            Assert.Contains("<title>" + below + "</title>", admin.Get("/Home/" + below));
+            Assert.Contains("<title>" + top + "</title>", admin.Get("/" + top));
+        }
+
+        [Fact]
         public void NavigatorNestsTheSitePagesMarksTheActiveOrNearestShownAncestorAndSkipsHiddenOnes()
         {
             var visitor = new Browser(null);

@@ -82,9 +82,18 @@ namespace ZensaVel.PortalEngine
 
         public bool Hidden { get { return Convert.ToBoolean(GetProperty("Hidden")); } }
 
+        /// <summary>
+        /// The stored template; a page stored without one (e.g. made in the Portal Explorer) has
+        /// its parent page's, else the default one.
+        /// </summary>
         public PageTemplate PageTemplateNode
         {
-            get { return LoadNode(Convert.ToInt32(GetProperty("PageTemplate"))) as PageTemplate; }
+            get
+            {
+                var parent = Parent as Page;
+                return LoadNode(Convert.ToInt32(GetProperty("PageTemplate"))) as PageTemplate
+                    ?? (parent != null ? parent.PageTemplateNode : LoadNode("/Root/System/PageTemplates/Default.aspx") as PageTemplate);
+            }
             set { SetProperty("PageTemplate", value != null ? value.Id : 0); }
         }
 
