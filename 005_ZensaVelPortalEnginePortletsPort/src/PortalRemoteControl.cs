@@ -323,6 +323,9 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
             PostBackTrigger ptrigger = new PostBackTrigger();
             ptrigger.ControlID = "btnAddWebPart";
             _snupDlgPRC.Triggers.Add(ptrigger);
+            // Mono's UpdatePanel took its triggers as it loaded, before this dialog is made: the
+            // button is registered directly, so that Add posts back in full.
+            ScriptManager.GetCurrent(Page).RegisterPostBackControl(_btnAddWebPart);
 
             if (!IsAddWebPartDialogPostBack())
                 _sndlgPRC.Show();

@@ -23,6 +23,7 @@ namespace PortalEngine.Tests.Web
         public HttpStatusCode Status { get; private set; }
         public string ScriptManager = "ScriptManager1";
         public string Location { get; private set; }
+        private string[] _postBackControlIDs = new string[0];
 
         public Browser(string user)
         {
@@ -39,10 +40,13 @@ namespace PortalEngine.Tests.Web
 
         /// <summary>
         /// A postback: from a control with an event argument, or from a submit button (name, value).
-        /// Async postbacks name the update panel and the source as the page's script does.
+        /// Async postbacks name the update panel and the source as the page's script does; it
+        /// posts in full from the controls the last async answer names as postBackControlIDs.
         /// </summary>
         public string PostBack(string target, string argument, string panel = null, string button = null, string buttonValue = null)
         {
+            if (Array.IndexOf(_postBackControlIDs, button ?? target) >= 0)
+                panel = null;
             var form = new Dictionary<string, string>(Fields);
             form["__EVENTTARGET"] = button == null ? target : string.Empty;
             form["__EVENTARGUMENT"] = argument ?? string.Empty;
@@ -110,6 +114,8 @@ namespace PortalEngine.Tests.Web
                     Fields[id] = content;
                 else if (type == "updatePanel")
                     ReadInputs(content);
+                else if (type == "postBackControlIDs")
+                    _postBackControlIDs = content.Split(',');
                 position = idEnd + 1 + length + 1;
             }
         }

@@ -124,9 +124,10 @@ namespace PortalEngine.Tests.Web
             var item = Regex.Match(add, "name=\"(" + Regex.Escape(Prc) + "sndlgPRC\\$cblWebParts\\$\\d+)\" value=\"(ZensaVel.PortalEngine.Portlets.Navigator.NavigatorPortlet)\"");
             browser.Fields[item.Groups[1].Value] = item.Groups[2].Value;
             browser.Fields[Prc + "sndlgPRC$_ddlWebPartZones"] = "MainZone";
-            browser.PostBack(null, null, null, Prc + "sndlgPRC$btnAddWebPart", "Add");
+            browser.PostBack(null, null, Dialog, Prc + "sndlgPRC$btnAddWebPart", "Add");
             Assert.Contains("Mode: Edit", browser.Html);
-            Assert.Matches("ctl00_Content_MainZone[^>]*>\\s*<div id=\"ctl00_Content_wp\\d+\">\\s*<ul class=\"snMenu\">", Open(path).Html);
+            foreach (var html in new[] { browser.Html, Open(path).Html })
+                Assert.Matches("(?s)ctl00_Content_MainZone\"((?!<div id).)*<div id=\"ctl00_Content_wp\\d+\">\\s*<ul class=\"snMenu\">", html);
         }
 
         [Fact]
