@@ -115,6 +115,17 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void DocumentLibraryWalksDownItsRootPathSoAFolderNamedWithSpacesIsFound()
+        {
+            var admin = new Browser("Admin");
+            Assert.Contains("(SN.root + '/').indexOf(row.UrlPath + '/') === 0", admin.Get("/DocumentLibrary.aspx"));
+            var name = "Shared Documents " + Guid.NewGuid().ToString("N");
+            ExplorerEditTests.NewFolder(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site")), name);
+            // The script's walk: the root's items, then those of each folder down the path.
+            Assert.Contains("<UrlPath>/Root/Sites/Default_Site/" + name + "</UrlPath>", admin.Get(Page + "?ctl=grid&node=" + ItemId(admin, ItemId(admin, 1, "Sites"), "Default_Site")));
+        }
+
+        [Fact]
         public async Task TinyMCEProxyJoinsTheNamedFilesAndGzipsThemWhenAccepted()
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;

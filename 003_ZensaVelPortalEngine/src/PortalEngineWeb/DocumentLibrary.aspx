@@ -14,8 +14,9 @@
 </form>
 <script type="text/javascript">
     // The hosting Document library portlet sets SN.root (a folder path) and SN.rootName and calls
-    // SN.createDocLib(): the folder's id comes from a name search of the Portal Explorer's grid
-    // data, then the folder's items are listed from the same data under the title SN.rootName.
+    // SN.createDocLib(): the folder is found by walking its path down from the root's items in
+    // the Portal Explorer's grid data, then its items are listed from the same data under the
+    // title SN.rootName.
     SN.root = '';
     SN.rootName = '';
     SN.createDocLib = function () {
@@ -28,11 +29,14 @@
             });
         }
         function cell(tr, tag, text) { tr.appendChild(document.createElement(tag)).textContent = text; }
-        var query = '<q><FullText>name:' + SN.root.substring(SN.root.lastIndexOf('/') + 1) + '</FullText></q>';
-        SN.get(data + 'searchQuery=' + encodeURIComponent(query), function (xhr) {
-            var folder = items(xhr).filter(function (row) { return row.UrlPath === SN.root; })[0];
-            if (!folder) return;
-            SN.get(data + 'node=' + folder.ID, function (xhr) {
+        function find(query) {
+            SN.get(data + query, function (xhr) {
+                var folder = items(xhr).filter(function (row) { return (SN.root + '/').indexOf(row.UrlPath + '/') === 0; })[0];
+                if (folder) (folder.UrlPath === SN.root ? list : find)('node=' + folder.ID);
+            });
+        }
+        function list(query) {
+            SN.get(data + query, function (xhr) {
                 box.innerHTML = '<h2></h2><table class="snGridTable"><tr><th>Name</th><th>Size</th><th>Modified</th><th>Modified by</th></tr></table>';
                 box.firstChild.textContent = SN.rootName;
                 items(xhr).forEach(function (row) {
@@ -44,7 +48,9 @@
                     tr.firstChild.firstChild.href = row.UrlPath;
                 });
             });
-        });
+        }
+        // Without a node the grid data lists the root's items.
+        (SN.root === '/Root' ? list : find)('');
     };
 </script>
 </body>
