@@ -126,6 +126,26 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void ContentPickerListsAFolderOpensFoldersAndPutsThePickedPathsIntoSelectedValues()
+        {
+            const string Grid = "NodeGridView1$SNGridMain2";
+            var admin = new Browser("Admin");
+            var documents = ExplorerTests.IdOf(admin, Documents);
+            var readme = ItemId(admin, documents, "readme.txt");
+            Assert.Contains("<Name>readme.txt</Name>", admin.Get("/ContentPicker.aspx?ctl=grid&node=" + documents));
+            var site = ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site");
+            Assert.Contains("SN.Controls.Grid.load('NodeGridView1_SNGridMain2','node=" + site + "')", admin.Get("/ContentPicker.aspx?path=/Root/Sites/Default_Site"));
+            admin.PostBack(Grid, "dblclick:" + documents, "ScriptManager1");
+            Assert.Contains("SN.Controls.Grid.load('NodeGridView1_SNGridMain2','node=" + documents + "')", admin.Html);
+
+            admin.PostBack(Grid, "select:" + readme, "ScriptManager1");
+            admin.PostBack(Grid, "select:" + documents, "ScriptManager1");
+            Assert.Equal(Documents + "/readme.txt\n" + Documents, admin.Fields["SelectedValues"]);
+            admin.PostBack(Grid, "select:" + readme, "ScriptManager1");
+            Assert.Equal(Documents, admin.Fields["SelectedValues"]);
+        }
+
+        [Fact]
         public async Task TinyMCEProxyJoinsTheNamedFilesAndGzipsThemWhenAccepted()
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
