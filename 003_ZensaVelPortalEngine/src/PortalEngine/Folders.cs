@@ -90,9 +90,8 @@ namespace ZensaVel.PortalEngine
         {
             get
             {
-                var parent = Parent as Page;
                 return LoadNode(Convert.ToInt32(GetProperty("PageTemplate"))) as PageTemplate
-                    ?? (parent != null ? parent.PageTemplateNode : LoadNode("/Root/System/PageTemplates/Default.aspx") as PageTemplate);
+                    ?? (Parent is Page ? ((Page)Parent).PageTemplateNode : LoadNode("/Root/System/PageTemplates/Default.aspx") as PageTemplate);
             }
             set { SetProperty("PageTemplate", value != null ? value.Id : 0); }
         }
