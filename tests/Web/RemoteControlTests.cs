@@ -112,22 +112,41 @@ namespace PortalEngine.Tests.Web
             Assert.Equal(System.Net.HttpStatusCode.NotFound, Open(child).Status);
         }
 
+        /// <summary>
+        /// Add portlet with the catalog's item of the type, into the Main zone.
+        /// </summary>
+        private static string AddPortlet(Browser browser, string type)
+        {
+            browser.PostBack(Prc + "lbAddPortlet", string.Empty, Panel);
+            var add = browser.Html;
+            Assert.Contains("<option value=\"MainZone\">Main</option>", add);
+            var item = Regex.Match(add, "name=\"(" + Regex.Escape(Prc) + "sndlgPRC\\$cblWebParts\\$\\d+)\" value=\"(" + Regex.Escape(type) + ")\"");
+            browser.Fields[item.Groups[1].Value] = item.Groups[2].Value;
+            browser.Fields[Prc + "sndlgPRC$_ddlWebPartZones"] = "MainZone";
+            browser.PostBack(null, null, Dialog, Prc + "sndlgPRC$btnAddWebPart", "Add");
+            Assert.Equal(System.Net.HttpStatusCode.OK, browser.Status);
+            Assert.Contains("Mode: Edit", browser.Html);
+            return add;
+        }
+
         [Fact]
         public void AddedPortletGoesIntoTheZoneAndStaysThere()
         {
             var path = NewPage("/Home/News");
             var browser = Open(path);
-            browser.PostBack(Prc + "lbAddPortlet", string.Empty, Panel);
-            var add = browser.Html;
-            Assert.Contains("<strong>Navigator</strong>", add);
-            Assert.Contains("<option value=\"MainZone\">Main</option>", add);
-            var item = Regex.Match(add, "name=\"(" + Regex.Escape(Prc) + "sndlgPRC\\$cblWebParts\\$\\d+)\" value=\"(ZensaVel.PortalEngine.Portlets.Navigator.NavigatorPortlet)\"");
-            browser.Fields[item.Groups[1].Value] = item.Groups[2].Value;
-            browser.Fields[Prc + "sndlgPRC$_ddlWebPartZones"] = "MainZone";
-            browser.PostBack(null, null, Dialog, Prc + "sndlgPRC$btnAddWebPart", "Add");
-            Assert.Contains("Mode: Edit", browser.Html);
+            Assert.Contains("<strong>Navigator</strong>", AddPortlet(browser, "ZensaVel.PortalEngine.Portlets.Navigator.NavigatorPortlet"));
             foreach (var html in new[] { browser.Html, Open(path).Html })
                 Assert.Matches("(?s)ctl00_Content_MainZone\"((?!<div id).)*<div id=\"ctl00_Content_wp\\d+\">\\s*<ul class=\"snMenu\">", html);
+        }
+
+        [Fact]
+        public void ThePlainPortletIsAddedAndStaysThere()
+        {
+            var path = NewPage("/Home/News");
+            var browser = Open(path);
+            AddPortlet(browser, "ZensaVel.PortalEngine.Portlets.Portlet");
+            foreach (var html in new[] { browser.Html, Open(path).Html })
+                Assert.Matches("(?s)ctl00_Content_MainZone\"((?!<div id).)*<div id=\"ctl00_Content_wp1\">", html);
         }
 
         [Fact]

@@ -57,9 +57,12 @@ namespace ZensaVel.PortalEngine.UI.Controls
             }
         }
 
+        /// <summary>
+        /// Mono answers null for a type without personalizable properties.
+        /// </summary>
         private static PropertyInfo[] PersonalizableProperties(WebPart part)
         {
-            return PersonalizableAttribute.GetPersonalizableProperties(part.GetType()).Cast<PropertyInfo>().ToArray();
+            return (PersonalizableAttribute.GetPersonalizableProperties(part.GetType()) ?? new PropertyInfo[0]).Cast<PropertyInfo>().ToArray();
         }
     }
 }
