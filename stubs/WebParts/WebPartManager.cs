@@ -218,7 +218,8 @@ namespace System.Web.UI.WebControls.WebParts
     }
 
     /// <summary>
-    /// In Edit mode shows the editor parts of the selected part (an IWebEditable): hands each its
+    /// In Edit mode shows the editor parts of the selected part (an IWebEditable's own, then a
+    /// PropertyGridEditorPart for its WebBrowsable properties): hands each its
     /// WebPartToEdit and zone, syncs them when the selection changes, and OK applies them, calls
     /// the manager's SetDirty and ends the editing.
     /// </summary>
@@ -252,9 +253,10 @@ namespace System.Web.UI.WebControls.WebParts
             Controls.Clear();
             if (Manager.DisplayMode != WebPartManager.EditDisplayMode || Manager.SelectedWebPart == null)
                 return;
-            // A part without editors still gets the OK that ends its editing.
+            // Every part gets the property grid after its own editors, and the OK that ends its editing.
             var editable = Manager.SelectedWebPart as IWebEditable;
-            foreach (EditorPart editor in editable != null ? editable.CreateEditorParts() : new EditorPartCollection())
+            var editors = (editable != null ? editable.CreateEditorParts() : new EditorPartCollection()).Cast<EditorPart>();
+            foreach (var editor in editors.Concat(new[] { new PropertyGridEditorPart { ID = "PropertyGridEditorPart1" } }))
             {
                 WebPartToEdit.SetValue(editor, Manager.SelectedWebPart);
                 Zone.SetValue(editor, this);

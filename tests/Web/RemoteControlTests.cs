@@ -150,6 +150,35 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void EditedPropertiesAreStoredAndAValueThatDoesNotConvertIsNot()
+        {
+            const string Grid = "ctl00$EditorZone1$PropertyGridEditorPart1$";
+            var path = NewPage("/Home/News");
+            var browser = Open(path);
+            AddPortlet(browser, "ZensaVel.PortalEngine.Portlets.DocumentLibrary.DocumentLibraryPortlet");
+            browser.PostBack("ctl00$Content$MainZone", "edit:wp1");
+            Assert.Contains("<label for=\"ctl00_EditorZone1_PropertyGridEditorPart1_RootPath\">RootPath</label>", browser.Html);
+            browser.Fields[Grid + "RootPath"] = "/Root/Sites/Default_Site/Documents";
+            browser.PostBack(null, null, null, "ctl00$EditorZone1$OK", "OK");
+            Assert.Contains("SN.root = \"/Root/Sites/Default_Site/Documents\"", Open(path).Html);
+
+            browser.PostBack("ctl00$Content$LeftZone", "edit:Navigator");
+            Assert.Contains(">Navigator end level</label>", browser.Html);
+            Assert.Matches("<input id=\"ctl00_EditorZone1_PropertyGridEditorPart1_A_ShowHiddenPages\" type=\"checkbox\"", browser.Html);
+            browser.Fields[Grid + "A_StartLevelEnd"] = "abc";
+            browser.PostBack(null, null, null, "ctl00$EditorZone1$OK", "OK");
+            Assert.Equal(System.Net.HttpStatusCode.OK, browser.Status);
+            browser.PostBack("ctl00$Content$LeftZone", "edit:Navigator");
+            Assert.Equal("2", browser.Fields[Grid + "A_StartLevelEnd"]);
+            browser.Fields[Grid + "A_StartLevelEnd"] = "3";
+            browser.PostBack(null, null, null, "ctl00$EditorZone1$OK", "OK");
+            browser.Get(path);
+            browser.PostBack(Prc + "lbEditPortlets", string.Empty);
+            browser.PostBack("ctl00$Content$LeftZone", "edit:Navigator");
+            Assert.Equal("3", browser.Fields[Grid + "A_StartLevelEnd"]);
+        }
+
+        [Fact]
         public void EditModeOpensThePartsPropertiesAndPreviewModeLeavesIt()
         {
             var browser = Open("/Home");
