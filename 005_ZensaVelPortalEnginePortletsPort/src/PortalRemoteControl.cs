@@ -107,8 +107,8 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
             {
                 string header = string.Format("Properties of {0}", webPart == null ? "Portlet Properties" : webPart.Title == string.Empty ? webPart.GetType().Name : webPart.Title);
 
-                // Script to show the dialog box.
-                Tools.RegisterStartupScript("PropertyGridEditorShow", string.Format("var sdialog = new Ext.BasicDialog('{0}', {{modal:true,collapsible:false,closable:false,width:305,height:600,shadow:true,minWidth:305,minHeight:400,title:'{1}'}}); sdialog.show(); ", childDialog.ClientID, header), Page);
+                // Script to show the dialog box; the title is encoded for the script string.
+                Tools.RegisterStartupScript("PropertyGridEditorShow", string.Format("var sdialog = new Ext.BasicDialog('{0}', {{modal:true,collapsible:false,closable:false,width:305,height:600,shadow:true,minWidth:305,minHeight:400,title:'{1}'}}); sdialog.show(); ", childDialog.ClientID, HttpUtility.JavaScriptStringEncode(header)), Page);
             }
         }
 
@@ -600,7 +600,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
                 string currentUrl = Virtualization.PortalContext.Current.OriginalUri.GetComponents(UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);
                 foreach (string url in site.UrlList.Keys)
                     if (currentUrl.StartsWith(url + "/"))
-                        return "http://" + url + page.Path.Substring(site.Path.Length);
+                        return Virtualization.PortalContext.Current.OriginalUri.Scheme + "://" + url + page.Path.Substring(site.Path.Length);
             }
             return string.Empty;
         }
@@ -694,7 +694,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
 
         private void SetWebPartManagerVisible()
         {
-            _panelPrcBottom.Visible = (lbAddPortlet.Visible || lbEditPortlets.Visible);
+            _panelPrcBottom.Visible = (lbAddPortlet.Visible || (lbEditPortlets != null && lbEditPortlets.Visible));
         }
         private void SetCheckVisible()
         {

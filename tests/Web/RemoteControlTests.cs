@@ -191,6 +191,18 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void EditModeLeavesWhenAnotherUserHoldsThePage()
+        {
+            var path = NewPage("/Home/News");
+            var browser = Open(path);
+            browser.PostBack(Prc + "lbEditPortlets", string.Empty);
+            Open(path).PostBack(Prc + "lbCheck", string.Empty, Panel);
+            Open(path, "Editor").PostBack(Prc + "lbCheck", string.Empty, Panel);
+            browser.PostBack(Prc + "lbBrowsePage", string.Empty);
+            Assert.Contains("Mode: Preview", browser.Html);
+        }
+
+        [Fact]
         public void OpenPortalExplorerGoesToItsRepositoryPath()
         {
             var browser = Open("/Home");
