@@ -67,17 +67,18 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
         {
             _site = ZensaVel.PortalEngine.Site.GetSiteByNode(ZensaVel.PortalEngine.Page.Current);
 
-            // Without a site, _siteLevel stays 0 and base initialization is skipped.
-            if (_site == null)
-                return;
-            
-            _siteLevel = NumberOfLevels(_site.Path);
+            // Without a site, _siteLevel stays 0 and the navigator renders no menu.
+            if (_site != null)
+                _siteLevel = NumberOfLevels(_site.Path);
             
             base.OnInit(e);
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
+            if (_site == null)
+                return;
+
             _sitemapXMLDoc = new XmlDocument();
 
             _currentPagePath = ZensaVel.PortalEngine.Page.Current.Path;
@@ -143,7 +144,7 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
 
         private void SetActiveMenu()
         {
-            XmlElement pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path='" + _currentPagePath + "']") as XmlElement;
+            XmlElement pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path=" + XPathLiteral(_currentPagePath) + "]") as XmlElement;
 
             XmlAttribute activeAtt = _sitemapXMLDoc.CreateAttribute("Active");
             activeAtt.Value = "true";
@@ -153,7 +154,7 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
                 // When the current page is not in the tree (too deep, or outside the range), the
                 // nearest ancestor that is in the tree is marked active instead.
                 string parentPathOfCurrentNode = ActiveParentOfNodePath(_currentPagePath);
-                pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path='" + parentPathOfCurrentNode + "']") as XmlElement;
+                pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path=" + XPathLiteral(parentPathOfCurrentNode) + "]") as XmlElement;
             }
             if (pn != null)
                 pn.Attributes.Append(activeAtt);
@@ -165,7 +166,7 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
             //if not found then try and cut again
             string tryPath = CutPath(1, path);
             
-            XmlNode pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path='" + tryPath + "']");
+            XmlNode pn = _sitemapXMLDoc.SelectSingleNode("//Page[@Path=" + XPathLiteral(tryPath) + "]");
             // Recursion stops at the first ancestor found in the tree or when the path is cut down
             // to the empty string, so the result may be empty when no ancestor matches.
             if (pn == null && tryPath != string.Empty)
@@ -178,10 +179,24 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
         private void RenderItemsFromSitemap(HtmlTextWriter writer, string parentNodePath)
         {
             //select an XMLElement
-            XmlNode startingXMLNode = _sitemapXMLDoc.SelectSingleNode("//Page[@Path='" + parentNodePath + "']");
+            XmlNode startingXMLNode = _sitemapXMLDoc.SelectSingleNode("//Page[@Path=" + XPathLiteral(parentNodePath) + "]");
             // The root item is classed as first at position 1. If the root path has no Page
-            // element, startingXMLNode is null and RenderPageNode fails on its attributes.
-            RenderPageNode(writer, startingXMLNode, "snPos1 snFirst");
+            // element (e.g. the start level lies below the end level), nothing is rendered.
+            if (startingXMLNode != null)
+                RenderPageNode(writer, startingXMLNode, "snPos1 snFirst");
+        }
+
+        /// <summary>
+        /// The path as an XPath string literal: in apostrophes, else in quotes, else joined with
+        /// concat(), since a literal cannot hold its own quote character.
+        /// </summary>
+        private static string XPathLiteral(string path)
+        {
+            if (!path.Contains("'"))
+                return "'" + path + "'";
+            if (!path.Contains("\""))
+                return "\"" + path + "\"";
+            return "concat('" + path.Replace("'", "', \"'\", '") + "')";
         }
 
         private void RenderPageNode(HtmlTextWriter writer, XmlNode pageNode, string nodeClass)

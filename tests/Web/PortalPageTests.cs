@@ -56,6 +56,20 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void NavigatorMarksAPageWhoseNameHasAnApostropheAndShowsNoMenuOutsideASite()
+        {
+            var admin = new Browser("Admin");
+            var name = "Tom's" + System.Guid.NewGuid().ToString("N");
+            ExplorerEditTests.NewFolder(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site/Home")), name, "Page");
+            Assert.Contains("class=\"snMenuLink snActiveMenu\"><span>" + name.Replace("'", "&#39;") + "</span>", admin.Get("/Home/" + name));
+
+            string outside;
+            ExplorerEditTests.Unique(admin, "/Root", out outside, "Page");
+            Assert.Contains("<title>" + outside + "</title>", admin.Get("/Root/" + outside));
+            Assert.Equal(HttpStatusCode.OK, admin.Status);
+        }
+
+        [Fact]
         public void DocumentLibraryStartsWithItsRootOrSaysTheRootPathIsInvalid()
         {
             var visitor = new Browser(null);
