@@ -24,6 +24,45 @@ namespace PortalEngine.Tests.Web
             return Regex.Match(admin.Get("/Default.aspx?ctl=grid&node=" + parentId), "<ID>" + id + "</ID>(?:(?!</Item>).)*<LockedBy>([^<]*)").Groups[1].Value;
         }
 
+        /// <summary>
+        /// A new security entry for the user found by the filter, with the settings (type, value,
+        /// ...); gives the panel the search showed.
+        /// </summary>
+        private static string AddEntry(Browser browser, string filter, int userId, params string[] settings)
+        {
+            const string add = "SecuritySettingsControl$NewSecuritySettingsUC$";
+            browser.PostBack("SecuritySettingsControl$NewSecurityEntryButton", string.Empty, Security);
+            Assert.Contains("RunApplication_settings", browser.Panel(Security));
+            browser.Fields[add + "Security_SearchType"] = "User";
+            browser.Fields[add + "Security_SearchTypeFilter"] = filter;
+            browser.PostBack(null, null, Security, add + "BtnSecurity_Search", "Search");
+            var found = browser.Panel(Security);
+            browser.Fields[add + "Security_SearchResult"] = userId.ToString();
+            browser.PostBack(null, null, Security, add + "BtnAddSelections", ">>");
+            browser.Fields.Remove(add + "Security_SearchResult");
+            browser.Fields[add + "Security_SelectedSecurityResult"] = userId.ToString();
+            for (var i = 0; i < settings.Length; i += 2)
+                browser.Fields[add + settings[i] + "_settings"] = settings[i + 1];
+            browser.PostBack(null, null, Security, add + "BtnAddSecuritySettings", "Add");
+            return found;
+        }
+
+        [Fact]
+        public void GridListsContentWhoseCreatorIsDeleted()
+        {
+            var admin = new Browser("Admin");
+            string folder, user;
+            var folderId = ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site/Documents", out folder);
+            var userId = ExplorerEditTests.Unique(admin, "/Root/IMS/BuiltIn/Portal", out user, "User");
+            AddEntry(ExplorerEditTests.Open("Admin", folderId), user, userId, "Save", "Allow");
+            ExplorerEditTests.NewFolder(ExplorerEditTests.Open(user, folderId), "own");
+
+            var browser = ExplorerEditTests.Open("Admin", userId);
+            browser.PostBack("Toolbar1", "x:tbDelete:toolbar", "ScriptManager1");
+            browser.PostBack(null, null, "SNDialog1$upDialog", "SNDialog1$ConfirmDeleteButton", "Delete Node(s)");
+            Assert.Contains("<Name>own</Name>", admin.Get("/Default.aspx?ctl=grid&node=" + folderId));
+        }
+
         [Fact]
         public void ActionsFollowTheLockAndTheRights()
         {
@@ -109,20 +148,7 @@ namespace PortalEngine.Tests.Web
             browser.PostBack("SecuritySettingsControl$" + editors, string.Empty, Security);
             Assert.Contains("Publish - Allow", browser.Panel(Security));
 
-            const string add = "SecuritySettingsControl$NewSecuritySettingsUC$";
-            browser.PostBack("SecuritySettingsControl$NewSecurityEntryButton", string.Empty, Security);
-            Assert.Contains("RunApplication_settings", browser.Panel(Security));
-            browser.Fields[add + "Security_SearchType"] = "User";
-            browser.Fields[add + "Security_SearchTypeFilter"] = "edit";
-            browser.PostBack(null, null, Security, add + "BtnSecurity_Search", "Search");
-            Assert.Contains("<option value=\"" + editorId + "\">Editor</option>", browser.Panel(Security));
-            browser.Fields[add + "Security_SearchResult"] = editorId.ToString();
-            browser.PostBack(null, null, Security, add + "BtnAddSelections", ">>");
-            browser.Fields.Remove(add + "Security_SearchResult");
-            browser.Fields[add + "Security_SelectedSecurityResult"] = editorId.ToString();
-            browser.Fields[add + "Delete_settings"] = "Allow";
-            browser.Fields[add + "Open_settings"] = "Deny";
-            browser.PostBack(null, null, Security, add + "BtnAddSecuritySettings", "Add");
+            Assert.Contains("<option value=\"" + editorId + "\">Editor</option>", AddEntry(browser, "edit", editorId, "Delete", "Allow", "Open", "Deny"));
             var own = Regex.Match(browser.Panel(Security), "SecuritySettingsControl\\$(\\d+_Edit_" + id + "_" + editorId + ")").Groups[1].Value;
 
             browser.PostBack("SecuritySettingsControl$" + own, string.Empty, Security);

@@ -59,6 +59,20 @@ namespace PortalEngine.Tests.Web
         }
 
         [Fact]
+        public void NewContentDialogsOfTwoUsersKeepTheirOwnTypes()
+        {
+            var admin = new Browser("Admin");
+            var documents = ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site/Documents");
+            var browser = Open("Admin", documents);
+            browser.PostBack("Toolbar1", "x:tbNewFolder:toolbar", "ScriptManager1");
+            Open("Editor", documents).PostBack("Toolbar1", "x:tbNewPage:toolbar", "ScriptManager1");
+            var name = "f" + Guid.NewGuid().ToString("N");
+            browser.Fields["SNDialog1$ContentView_New_0$Name"] = name;
+            browser.PostBack(null, null, Dialog, "SNDialog1$ContentView_New_0$btnSave", "Save");
+            Assert.Matches("<Name>" + name + "</Name>((?!</Item>).)*<NodeType>0</NodeType>", admin.Get(Page + "?ctl=grid&node=" + documents));
+        }
+
+        [Fact]
         public void NewContentTypeIsInstalledAndOfferedOrItsErrorShown()
         {
             var admin = Open("Admin", 1);

@@ -32,6 +32,7 @@ namespace PortalEngine.Tests.Web
             Assert.Contains("text: 'New Folder'", html);
             Assert.Contains("text: 'New ContentType'", html);
             Assert.DoesNotContain("New GenericContent", html);
+            Assert.Contains("set_baseUrl('Default.aspx/it\\u0027s/')", admin.Get(Page + "/it%27s/x"));
 
             var visitor = new Browser(null);
             Assert.Equal("Access denied (%NODE%) {0}", visitor.Get(Page));
@@ -59,7 +60,7 @@ namespace PortalEngine.Tests.Web
             Assert.Contains("<NodeType>2</NodeType>", items);
             Assert.Contains("<Name>Editors</Name>", items);
 
-            // The null parent's ArgumentNullException is kept as the page's error: no Items come.
+            // The null parent's ArgumentNullException is thrown: no Items come.
             Assert.DoesNotContain("<Items>", admin.Get(Page + "?ctl=grid&node=abc"));
         }
 

@@ -80,9 +80,11 @@ namespace PortalEngine.Tests.Web
             var readme = ItemId(admin, documents, "readme.txt");
             Upload(SignedInClient(), documents, "picture.png", new byte[] { 137, 80, 78, 71 });
             var picture = ItemId(admin, documents, "picture.png");
+            Upload(SignedInClient(), documents, "photo.JPG", new byte[] { 255, 216 });
 
             var pictures = admin.Get("/GetPreviewContents.aspx?node=" + documents);
             Assert.Contains("<pic url=\"" + Documents + "/picture.png\" objid=\"" + picture + "\" name=\"picture.png\" />", pictures);
+            Assert.Contains("<pic url=\"" + Documents + "/photo.JPG\"", pictures);
             Assert.Contains("<pic url=\"/img/icon/preview/file.png\" objid=\"" + readme + "\" name=\"readme.txt\" />", pictures);
             Assert.Equal("<Pictures />", admin.Get("/GetPreviewContents.aspx"));
             Assert.Contains("objid=\"" + readme + "\"", admin.Get("/Root/PE/GetPreviewContents.aspx?node=" + documents));

@@ -333,7 +333,8 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 
         /// <summary>
         /// Static, so the cache is shared by all requests and lives for the application domain;
-        /// entries are never removed.
+        /// entries are never removed. It is used under _userLoadCacheLock, since requests run at
+        /// the same time.
         /// </summary>
         private static Dictionary<int, User> UserLoadCache
         {
@@ -345,6 +346,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
             }
         }
         private static Dictionary<int, User> _userLoadCache;
+        private static readonly object _userLoadCacheLock = new object();
 
         /// <summary>
         /// Id 0 is treated as no user and never looked up.
@@ -354,9 +356,10 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
             if (userId == 0)
                 return null;
 
-            foreach (int key in UserLoadCache.Keys)
-                if (key == userId)
-                    return UserLoadCache[key];
+            lock (_userLoadCacheLock)
+                foreach (int key in UserLoadCache.Keys)
+                    if (key == userId)
+                        return UserLoadCache[key];
             return null;
         }
 
@@ -370,8 +373,9 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
                 throw new ArgumentNullException("user is null");
 
             var userId = user.Id;
-            if (!UserLoadCache.ContainsKey(userId))
-                UserLoadCache.Add(userId, user);
+            lock (_userLoadCacheLock)
+                if (!UserLoadCache.ContainsKey(userId))
+                    UserLoadCache.Add(userId, user);
         }
 
         private static void AddListToXml(NodeList<Node> nodeList, XmlDocument xmlDoc, XmlElement xmlEl)
@@ -407,16 +411,18 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 
                 creationDateXmlEl.InnerText = item.CreationDate.ToString();
                 // The cache is filled on a miss and read again, so the name always comes from the
-                // cached instance.
+                // cached instance; a creator or modifier that is no user (any more) leaves it empty.
                 var creator = GetUserFromLoadCache(item.CreatedById);
-                if (creator == null)
+                if (creator == null && item.CreatedBy is User)
                     AddUserToLoadCache(item.CreatedBy as User);
-                createdByXmlEl.InnerText = GetUserFromLoadCache(item.CreatedById).Name;
+                creator = GetUserFromLoadCache(item.CreatedById);
+                createdByXmlEl.InnerText = creator != null ? creator.Name : String.Empty;
                 modifyDateXmlEl.InnerText = item.ModificationDate.ToString();
                 var modifier = GetUserFromLoadCache(item.ModifiedById);
-                if (modifier == null)
+                if (modifier == null && item.ModifiedBy is User)
                     AddUserToLoadCache(item.ModifiedBy as User);
-                modifiedByXmlEl.InnerText = GetUserFromLoadCache(item.ModifiedById).Name;
+                modifier = GetUserFromLoadCache(item.ModifiedById);
+                modifiedByXmlEl.InnerText = modifier != null ? modifier.Name : String.Empty;
 
                 try
                 {

@@ -73,9 +73,8 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 				throw new ArgumentNullException("Node parameter is null.");
 
 			File thisFile = node as File;
-			// Extension is compared case-sensitively and without a dot, so "JPG" does not count as
-			// a picture.
-			string extension = thisFile.Binary.FileName.Extension;
+			// Extension is compared without a dot and in any case, so "JPG" counts as a picture.
+			string extension = thisFile.Binary.FileName.Extension.ToLowerInvariant();
 
 			if (extension == "jpg" || extension == "png" || extension == "gif" || extension == "jpeg")
 				return true;

@@ -206,7 +206,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Views
             // parent.notifyGrid only when the parent window defines it.
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(" alert('grid'); Sys.Application.add_load(ajaxNotifyGrid); ");
+            sb.Append(" Sys.Application.add_load(ajaxNotifyGrid); ");
             
             sb.Append("  function ajaxNotifyGrid() { ");
 

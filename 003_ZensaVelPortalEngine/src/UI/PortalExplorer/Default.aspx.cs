@@ -50,11 +50,14 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
         private NodeGridPresenter _nodeGridPresenter;
         private Presenter _genericPresenter;
         /// <summary>
-        /// Static field, so the last chosen content type name is kept across requests and users for
-        /// the life of the application domain. It supplies the type when a new-content postback
-        /// carries no action name.
+        /// Kept in session state, so the last content type name the user chose is kept across his
+        /// requests. It supplies the type when a new-content postback carries no action name.
         /// </summary>
-        private static string _currentCTName;
+        private string _currentCTName
+        {
+            get { return Session["CurrentCTName"] as string; }
+            set { Session["CurrentCTName"] = value; }
+        }
         private Exception _pageException;
         #endregion
 
@@ -158,6 +161,9 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             catch (Exception ex)
             {
                 PageException = ex;
+                // Only an async postback reports it (ScriptManager1_AsyncPostBackError).
+                if (string.IsNullOrEmpty(Request[ScriptManager1.ID]))
+                    throw;
             }
 
             base.OnInit(e);
@@ -1657,6 +1663,8 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             try
             {
                 node = Node.LoadNode(SelectedNodeId);
+                if (node == null)
+                    throw new ApplicationException("Selected node is not available.");
                 // The parent ID is captured before the move, because the node's parent changes
                 // afterwards. After the move, that old parent is refreshed in the tree and becomes
                 // the selection.
@@ -1664,8 +1672,6 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
 
                 target = Node.LoadNode(Convert.ToInt32(SelectedTargetNodeId));
 
-                if (node == null)
-                    throw new ApplicationException("Selected node is not available.");
                 if (target == null)
                     throw new ApplicationException("Target path is not available.");
 
@@ -2243,7 +2249,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             // Registered only on full page loads, since the client object persists across async
             // postbacks.
             string tmpHerePath = fixedPath.Substring(0, fixedPath.LastIndexOf("/") + 1);
-            Tools.RegisterStartupScript("FixClientComponents3", string.Format("SN.PortalExplorer.PreviewObject.set_baseUrl('{0}')", tmpHerePath), this.Page);
+            Tools.RegisterStartupScript("FixClientComponents3", string.Format("SN.PortalExplorer.PreviewObject.set_baseUrl('{0}')", HttpUtility.JavaScriptStringEncode(tmpHerePath)), this.Page);
         }
 
         
