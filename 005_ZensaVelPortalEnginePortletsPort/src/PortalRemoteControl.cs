@@ -600,7 +600,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
                 string currentUrl = Virtualization.PortalContext.Current.OriginalUri.GetComponents(UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);
                 foreach (string url in site.UrlList.Keys)
                     if (currentUrl.StartsWith(url + "/"))
-                        return Virtualization.PortalContext.Current.OriginalUri.Scheme + "://" + url + page.Path.Substring(site.Path.Length);
+                        return "http://" + url + page.Path.Substring(site.Path.Length);
             }
             return string.Empty;
         }
