@@ -17,7 +17,7 @@ fi
 case "${1:-}" in
   test) dotnet test ZensaVel.PortalEngine.slnx ;;
   start)
-    web="$PWD/003_ZensaVelPortalEngine/src/PortalEngineWeb"
+    web="$PWD/ZensaVel.PortalEngine/src/PortalEngineWeb"
     port="${PORT:-8080}"; fcgi=$((port + 1000)); run="$PWD/.run/$port"
     dotnet build -nologo -v q "$web/PortalEngineWeb.csproj"
     [ -d "$web/node_modules/tinymce" ] || (cd "$web" && npm ci --no-audit --no-fund)

@@ -154,7 +154,7 @@ namespace PortalEngine.Tests.Web
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!System.IO.File.Exists(Path.Combine(root, "run.sh")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var tinymce = Path.Combine(root, "003_ZensaVelPortalEngine/src/PortalEngineWeb/node_modules/tinymce/");
+            var tinymce = Path.Combine(root, "ZensaVel.PortalEngine/src/PortalEngineWeb/node_modules/tinymce/");
             var url = Server.BaseUrl + "/tinyproxy.ashx?js=true&themes=modern&plugins=table&languages=en";
             var client = new HttpClient();
 
