@@ -1135,9 +1135,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
         {
             // The value is the raw __EVENTARGUMENT form field. It contains "ReloadGrid" when the
             // upload dialog's close button forces a postback.
-            string index = (Request.Form[postEventArgumentID] != null) ?
-                                Request.Form[postEventArgumentID].ToString()
-                                : Request.Form[postEventArgumentID];
+            string index = Request.Form[postEventArgumentID];
 
             if (index != null && (index.Length > 0 && index.IndexOf("ReloadGrid") > -1))
                 return true;
@@ -1147,9 +1145,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
 
         private bool IsToolbarSearchPostBack()
         {
-            string index = (Request.Form[postEventArgumentID] != null) ?
-                                Request.Form[postEventArgumentID].ToString()
-                                : Request.Form[postEventArgumentID];
+            string index = Request.Form[postEventArgumentID];
 
             if (index != null && (index.Length > 0 && index.IndexOf("tbSearch:") > -1))
                 return true;
@@ -1174,9 +1170,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
 
         private bool IsToolbarFoldersPostBack()
         {
-            string index = (Request.Form[postEventArgumentID] != null) ?
-                                Request.Form[postEventArgumentID].ToString()
-                                : Request.Form[postEventArgumentID];
+            string index = Request.Form[postEventArgumentID];
 
             if (index != null && (index.Length > 0 && index.IndexOf("tbFolders:") > -1))
                 return true;
@@ -1394,7 +1388,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
         /// <returns></returns>
         private Node GetSelectedTreeNode()
         {
-            return Node.LoadNode(Convert.ToInt32(SelectedTreeNodeId));
+            return Node.LoadNode(SelectedTreeNodeId);
         }
 
 		/// <summary>
@@ -1629,7 +1623,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
             try
             {
                 node = Node.LoadNode(SelectedNodeId);
-                target = Node.LoadNode(Convert.ToInt32(SelectedTargetNodeId));
+                target = Node.LoadNode(SelectedTargetNodeId);
                 
                 if (node == null)
                     throw new ApplicationException("Selected node is not available.");
@@ -1670,7 +1664,7 @@ namespace ZensaVel.PortalEngine.UI.PortalExplorer
                 // the selection.
                 nodeParentId = node.Parent != null ? node.Parent.Id : Portal.Root.Id;
 
-                target = Node.LoadNode(Convert.ToInt32(SelectedTargetNodeId));
+                target = Node.LoadNode(SelectedTargetNodeId);
 
                 if (target == null)
                     throw new ApplicationException("Target path is not available.");
