@@ -284,7 +284,6 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
                     if (currentNodeLevel == level)
                     {
                         XmlElement xmlPage = _sitemapXMLDoc.CreateElement("Page");
-                        Page pPage = page as Page;
                         XmlAttribute aId = _sitemapXMLDoc.CreateAttribute("Id");
                         aId.Value = page.Id.ToString();
                         xmlPage.Attributes.Append(aId);
@@ -295,18 +294,18 @@ namespace ZensaVel.PortalEngine.Portlets.Navigator
                         aPath.Value = page.Path;
                         xmlPage.Attributes.Append(aPath);
                         XmlAttribute aPageNameInMenu = _sitemapXMLDoc.CreateAttribute("PageNameInMenu");
-                        aPageNameInMenu.Value = pPage.PageNameInMenu;
+                        aPageNameInMenu.Value = page.PageNameInMenu;
                         xmlPage.Attributes.Append(aPageNameInMenu);
                         XmlAttribute aHidden = _sitemapXMLDoc.CreateAttribute("Hidden");
-                        aHidden.Value = pPage.Hidden.ToString();
+                        aHidden.Value = page.Hidden.ToString();
                         xmlPage.Attributes.Append(aHidden);
                         XmlAttribute aIsExternal = _sitemapXMLDoc.CreateAttribute("IsExternal");
                         // Stored as text and read back with Convert.ToInt16 in RenderPageNode, so
                         // the property value must convert to an integer there; 1 means external.
-                        aIsExternal.Value = pPage.Properties["IsExternal"].Value.ToString();
+                        aIsExternal.Value = page.Properties["IsExternal"].Value.ToString();
                         xmlPage.Attributes.Append(aIsExternal);
                         XmlAttribute aOuterUrl = _sitemapXMLDoc.CreateAttribute("OuterUrl");
-                        aOuterUrl.Value = pPage.Properties["OuterUrl"].Value.ToString();
+                        aOuterUrl.Value = page.Properties["OuterUrl"].Value.ToString();
                         xmlPage.Attributes.Append(aOuterUrl);
                         XmlAttribute aLevel = _sitemapXMLDoc.CreateAttribute("Level");
                         // The Level attribute is stored relative to the site depth rather than the
