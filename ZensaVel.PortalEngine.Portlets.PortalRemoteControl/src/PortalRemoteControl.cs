@@ -169,7 +169,7 @@ namespace ZensaVel.PortalEngine.Portlets.PortalRemoteControl
             _updatePageDetails.UpdateMode = UpdatePanelUpdateMode.Conditional;
 
             CreatePageDetails();
-            (_updatePageDetails.ContentTemplateContainer as Control).Controls.Add(_literalPageDetails);
+            _updatePageDetails.ContentTemplateContainer.Controls.Add(_literalPageDetails);
 
             sbUf2.Append("<div id=\"PortalRemoteControl\" class=\"PortalRemoteControl\">");
             // Header
