@@ -588,8 +588,8 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 
             if (folder != null)
             {
-                NodeList<Node> treeNodes = (folder as IFolder).Children;
-                AddListToXml(treeNodes, xmlDoc, xmlEl);
+                NodeList<Node> children = (folder as IFolder).Children;
+                AddListToXml(children, xmlDoc, xmlEl);
             }
 
             return xmlDoc;

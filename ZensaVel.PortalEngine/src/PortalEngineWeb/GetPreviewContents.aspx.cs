@@ -29,10 +29,10 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 			string q = HttpContext.Current.Request["node"];
 			if (!string.IsNullOrEmpty(q))
 			{
-				int tmp = 0;
+				int nodeId = 0;
 				try
 				{
-					tmp = Convert.ToInt32(q);
+					nodeId = Convert.ToInt32(q);
 				}
 				catch (FormatException ex)
 				{
@@ -43,7 +43,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 
 				// With no node parameter _node stays null and the feed is an empty Pictures
 				// element.
-				_node = Node.LoadNode(tmp);
+				_node = Node.LoadNode(nodeId);
 			}
 			else
 				q = string.Empty;
@@ -97,7 +97,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 				XmlElement elem;
 				XmlAttribute urlAttrib;
 				XmlAttribute objAttrib;
-				XmlAttribute sizeNameAttrib;
+				XmlAttribute nameAttrib;
 				// The node must be an IFolder; every child yields one pic element, either its own
 				// URL or a type icon.
 				foreach (Node item in (node as IFolder).Children)
@@ -119,9 +119,9 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 						objAttrib.Value = item.Id.ToString();
 						elem.Attributes.Append(objAttrib);
 
-						sizeNameAttrib = xmlDoc.CreateAttribute("name");
-						sizeNameAttrib.Value = item.Name;
-						elem.Attributes.Append(sizeNameAttrib);
+						nameAttrib = xmlDoc.CreateAttribute("name");
+						nameAttrib.Value = item.Name;
+						elem.Attributes.Append(nameAttrib);
 						xResult.AppendChild(elem);
 					}
 					else
@@ -139,16 +139,15 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb
 						objAttrib.Value = item.Id.ToString();
 						elem.Attributes.Append(objAttrib);
 
-						sizeNameAttrib = xmlDoc.CreateAttribute("name");
-						sizeNameAttrib.Value = item.Name;
-						elem.Attributes.Append(sizeNameAttrib);
+						nameAttrib = xmlDoc.CreateAttribute("name");
+						nameAttrib.Value = item.Name;
+						elem.Attributes.Append(nameAttrib);
 						xResult.AppendChild(elem);
 					}
 				}
 			}
 
-			string strOut = xmlDoc.OuterXml.ToString();
-			return strOut;
+			return xmlDoc.OuterXml;
 		}
 
 		private static string GetDefaultPreviewIcon(Node item)

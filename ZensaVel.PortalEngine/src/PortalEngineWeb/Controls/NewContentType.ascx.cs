@@ -22,9 +22,9 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
 			{
 				// With no button sender, ActionName is sent as an empty string, never null.
 				string name = "";
-				IButtonControl IButtonTemp = sender as IButtonControl;
-				if (IButtonTemp != null)
-					name = IButtonTemp.CommandName;
+				IButtonControl button = sender as IButtonControl;
+				if (button != null)
+					name = button.CommandName;
 
 				// Raised only when a handler is attached; the text box content goes out as the
 				// definition XML as typed.

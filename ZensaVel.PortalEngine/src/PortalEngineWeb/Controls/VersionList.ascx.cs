@@ -56,17 +56,17 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
 
         private void BuildTable()
         {
-            List<VersionNumber> versioList = Node.GetVersionNumbers(SelectedNodeId);
+            List<VersionNumber> versionList = Node.GetVersionNumbers(SelectedNodeId);
 
             // A single version has nothing to restore to. An empty list also falls through to the
             // NoVersions text.
-            if (versioList.Count > 1 )
+            if (versionList.Count > 1 )
             {
                 CreateTable();
                 _table.Rows.Clear();
                 _table.Rows.Add(CreateHeader());
                 VersionPlaceHolder.Controls.Add(_table);
-                BuildRows(versioList);
+                BuildRows(versionList);
             }
             else
                 VersionPlaceHolder.Controls.Add(new LiteralControl(HttpContext.GetGlobalResourceObject("PortalExplorer", "NoVersions") as string));
@@ -83,9 +83,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
 
         private TableCell CreateNewTableCell()
         {
-            TableCell cell = new TableCell();
-
-            return cell;
+            return new TableCell();
         }
 
         private TableHeaderRow CreateHeader()
@@ -121,14 +119,14 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
             return headerRow;
         }
 
-        private void BuildRows(List<VersionNumber> versioList)
+        private void BuildRows(List<VersionNumber> versionList)
         {
             TableRow tableRow;
             TableCell cell;
 
             int count = 0;
 
-            foreach (VersionNumber ver in versioList)
+            foreach (VersionNumber ver in versionList)
             {
                 // Versions that fail to load get no row and are not counted.
                 Node node = Node.LoadNode(SelectedNodeId, ver);
@@ -161,7 +159,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Controls
                     cell = CreateNewTableCell();
                     cell.HorizontalAlign = HorizontalAlign.Right;
                     // Skip version restore for the last item of the list
-                    if (versioList.Count > count)
+                    if (versionList.Count > count)
                     {
                         LinkButton btnRestore = new LinkButton();
                         btnRestore.Click += new EventHandler(btnRestore_Click);

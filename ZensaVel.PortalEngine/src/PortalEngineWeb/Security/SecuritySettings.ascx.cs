@@ -168,8 +168,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
 
         private TableCell CreateNewTableCell()
         {
-            TableCell tc = new TableCell();
-            return tc;
+            return new TableCell();
         }
 
         private TableHeaderRow CreateHeader()
@@ -234,7 +233,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
                     if (curNode is User)
                     {
                         string displayName = (curNode as User).FullName;
-                        string userName = (curNode as Node).Name;
+                        string userName = curNode.Name;
 
                         if (string.IsNullOrEmpty(displayName))
                         {
@@ -247,7 +246,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
                     }
                     else if (curNode is Group)
                     {
-                        tCell.Text = (curNode as Group as Node).Name;
+                        tCell.Text = curNode.Name;
                     }
                     tRow.Cells.Add(tCell);
 
@@ -303,9 +302,9 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
             }
         }
 
-        private void BuildSecurityTable(Node n)
+        private void BuildSecurityTable(Node node)
         {
-            if (n == null)
+            if (node == null)
                 throw new ArgumentNullException("node");
 
             CreateSecurityTable();
@@ -314,7 +313,7 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
             TableHeaderRow headerRow = CreateHeader();
             SecurityTable.Rows.Add(headerRow);
 
-            List<SecurityEntry> entries = new List<SecurityEntry>(n.Security.GetEntries());
+            List<SecurityEntry> entries = new List<SecurityEntry>(node.Security.GetEntries());
             entries.Sort(delegate(SecurityEntry se1, SecurityEntry se2)
                             {
                                 return se1.DefinedOnNodeId.CompareTo(se2.DefinedOnNodeId);
@@ -490,9 +489,8 @@ namespace ZensaVel.PortalEngine.PortalEngineWeb.Security
             sc.SelectedNodeId = SelectedNodeId;
             NewSecurityPlaceHolder.Controls.Add(sc);
 
-            NewSecuritySettings newSecuritySettings = sc as NewSecuritySettings;
-            if (newSecuritySettings != null)
-                newSecuritySettings.ParentControl = this;
+            if (sc != null)
+                sc.ParentControl = this;
         }
 
         #endregion
