@@ -35,7 +35,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem
             get { return Parent == null ? OwnFields : Parent.Fields.Concat(OwnFields); }
         }
 
-        public bool IsInstaceOf(NodeType nodeType)
+        public bool IsInstanceOf(NodeType nodeType)
         {
             for (var type = this; type != null; type = type.Parent)
                 if (type == nodeType)

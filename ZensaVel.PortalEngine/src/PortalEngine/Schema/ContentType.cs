@@ -146,7 +146,7 @@ namespace ZensaVel.PortalEngine.Schema
 
             foreach (var type in ActiveSchema.NodeTypes.Where(t => ContentType.GetByName(t.Name) == null))
             {
-                var parent = type.Parent != null ? (Node)ContentType.GetByName(type.Parent.Name) : folder;
+                var parent = type.Parent != null ? ContentType.GetByName(type.Parent.Name) : folder;
                 var node = Node.CreateInstance(contentTypeType, parent);
                 node.Name = type.Name;
                 node.Save();

@@ -172,7 +172,7 @@ namespace ZensaVel.PortalEngine.PortalFileSystem.Search
 
         internal override bool Matches(Node node)
         {
-            return _exactMatch ? node.NodeType == _nodeType : node.NodeType.IsInstaceOf(_nodeType);
+            return _exactMatch ? node.NodeType == _nodeType : node.NodeType.IsInstanceOf(_nodeType);
         }
 
         internal override void WriteXml(XmlWriter writer)
