@@ -1,4 +1,4 @@
-// Stand-in for the few Ext JS 1.1 calls the code makes; Ext JS is served by no registry.
+// Stand-in for the few Ext JS 1.1 calls the code makes; Ext JS 1.1 is served by no registry.
 // Ext.onReady, Ext.Msg.alert, Ext.Toolbar.Separator (read by sn.js's toolbar) and a minimal
 // Ext.BasicDialog(el, config) with show() and hide().
 var Ext = Ext || {};

@@ -1,5 +1,5 @@
 // Client side of the ZensaVel Portal Engine UI controls (SNDialog, SNTree, SNGrid, Toolbar, Upload)
-// and of the Portal Explorer page. Plain ES5; only ASP.NET AJAX (Sys, $find, __doPostBack) is used.
+// and of the Portal Explorer page. Plain ES5; ASP.NET AJAX (Sys, $find, __doPostBack) is used, and Ext for the error box.
 // The server controls drive it through the startup scripts they register.
 var SN = SN || {};
 

@@ -1,10 +1,10 @@
 // Client side of the Portal Remote Control: opening, closing and dragging its panel. The panel
 // stays open or closed across page loads (sessionStorage).
 var PortalRemoteControl = {
-    PRCInitialize: function (id, headerId) {
+    PRCInitialize: function (id, headerClass) {
         this.panelId = id;
         this.show(sessionStorage.getItem('PRCOpen') !== 'false');
-        this.PRCMakeDraggable(id, headerId);
+        this.PRCMakeDraggable(id, headerClass);
     },
 
     PRCOpen: function () {
@@ -24,8 +24,8 @@ var PortalRemoteControl = {
     },
 
     // The header (found by its class inside the panel) moves the panel.
-    PRCMakeDraggable: function (id, headerId) {
-        var panel = document.getElementById(id), header = panel && panel.querySelector('.' + headerId);
+    PRCMakeDraggable: function (id, headerClass) {
+        var panel = document.getElementById(id), header = panel && panel.querySelector('.' + headerClass);
         if (!header || header.prcDraggable) return;
         header.prcDraggable = true;
         header.onmousedown = function (e) {
