@@ -55,7 +55,7 @@ namespace PortalEngine.Tests.Web
             var folderId = ExplorerEditTests.Unique(admin, "/Root/Sites/Default_Site/Documents", out folder);
             var userId = ExplorerEditTests.Unique(admin, "/Root/IMS/BuiltIn/Portal", out user, "User");
             AddEntry(ExplorerEditTests.Open("Admin", folderId), user, userId, "Save", "Allow");
-            ExplorerEditTests.NewFolder(ExplorerEditTests.Open(user, folderId), "own");
+            ExplorerEditTests.NewContent(ExplorerEditTests.Open(user, folderId), "own");
 
             var browser = ExplorerEditTests.Open("Admin", userId);
             browser.PostBack("Toolbar1", "x:tbDelete:toolbar", "ScriptManager1");

@@ -24,7 +24,7 @@ namespace PortalEngine.Tests.Web
         /// <summary>
         /// New content under the selected tree node, as the toolbar and the dialog's Save do it.
         /// </summary>
-        internal static string NewFolder(Browser browser, string name, string type = "Folder")
+        internal static string NewContent(Browser browser, string name, string type = "Folder")
         {
             browser.PostBack("Toolbar1", "x:tbNew" + type + ":toolbar", "ScriptManager1");
             browser.Fields["SNDialog1$ContentView_New_0$Name"] = name;
@@ -35,7 +35,7 @@ namespace PortalEngine.Tests.Web
         {
             name = "f" + Guid.NewGuid().ToString("N");
             var browser = Open("Admin", ExplorerTests.IdOf(admin, parentPath));
-            NewFolder(browser, name, type);
+            NewContent(browser, name, type);
             return ExplorerTests.IdOf(admin, parentPath + "/" + name);
         }
 
@@ -49,7 +49,7 @@ namespace PortalEngine.Tests.Web
             Assert.Contains("Ext.Msg.alert('Information', 'An item must be selected", admin.Html);
 
             admin.PostBack("SNTreeMain", "select:" + documents, "ScriptManager1");
-            Assert.Contains("Name is required.", NewFolder(admin, string.Empty));
+            Assert.Contains("Name is required.", NewContent(admin, string.Empty));
             Assert.Contains("ContentView_New_0", admin.Panel("SNDialog1_upDialog"));
 
             var name = "f" + Guid.NewGuid().ToString("N");

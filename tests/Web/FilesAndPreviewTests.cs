@@ -68,7 +68,7 @@ namespace PortalEngine.Tests.Web
             var admin = new Browser("Admin");
             var documents = ExplorerTests.IdOf(admin, Documents);
             var response = Upload(SignedInClient(), documents, "big.bin", new byte[8192 * 1024 + 1]);
-            Assert.Equal((HttpStatusCode)413, response.StatusCode);
+            Assert.Equal(HttpStatusCode.RequestEntityTooLarge, response.StatusCode);
             Assert.DoesNotContain("big.bin", admin.Get(Page + "?ctl=grid&node=" + documents));
         }
 
@@ -123,7 +123,7 @@ namespace PortalEngine.Tests.Web
             var admin = new Browser("Admin");
             Assert.Contains("(SN.root + '/').indexOf(row.UrlPath + '/') === 0", admin.Get("/DocumentLibrary.aspx"));
             var name = "Shared Documents " + Guid.NewGuid().ToString("N");
-            ExplorerEditTests.NewFolder(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site")), name);
+            ExplorerEditTests.NewContent(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site")), name);
             // The script's walk: the root's items, then those of each folder down the path.
             Assert.Contains("<UrlPath>/Root/Sites/Default_Site/" + name + "</UrlPath>", admin.Get(Page + "?ctl=grid&node=" + ItemId(admin, ItemId(admin, 1, "Sites"), "Default_Site")));
         }

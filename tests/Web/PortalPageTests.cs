@@ -60,7 +60,7 @@ namespace PortalEngine.Tests.Web
         {
             var admin = new Browser("Admin");
             var name = "Tom's" + System.Guid.NewGuid().ToString("N");
-            ExplorerEditTests.NewFolder(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site/Home")), name, "Page");
+            ExplorerEditTests.NewContent(ExplorerEditTests.Open("Admin", ExplorerTests.IdOf(admin, "/Root/Sites/Default_Site/Home")), name, "Page");
             Assert.Contains("class=\"snMenuLink snActiveMenu\"><span>" + name.Replace("'", "&#39;") + "</span>", admin.Get("/Home/" + name));
 
             string outside;
