@@ -66,12 +66,12 @@ namespace ZensaVel.PortalEngine.Portlets.SingleContent {
 			// Throws the same way as SetPortletProperty when the name is unknown or the property
 			// has no public getter.
 			Type type = WebPartToEdit.GetType();
-			PropertyInfo piPropertyToSet = null;
+			PropertyInfo piPropertyToGet = null;
 			MethodInfo method = null;
 
 			try {
-				piPropertyToSet = type.GetProperty(propertyName);
-				method = piPropertyToSet.GetGetMethod();
+				piPropertyToGet = type.GetProperty(propertyName);
+				method = piPropertyToGet.GetGetMethod();
 				return method.Invoke(WebPartToEdit, null);
 			} catch (Exception) {
 				throw;
